@@ -850,7 +850,7 @@
         // tables from two files never mix.
         if (openDialog.ShowDialog() == true)//closing all elements not needed in the next import
         {
-          CustomNamesPanel.Items.Clear();
+          ClearCustomNamesPanel();
           RenameListDropDownButton.Header = "События";
           RenameListDropDownButtonColor.Background = Brushes.Transparent;
           selectedTool.SetToolType(Tools.DrawToolType.Pointer);
@@ -867,6 +867,8 @@
           RedoIcon.Opacity = 0.25;
           UpdateButtons();
           SimpleSaveButton.IsEnabled = false;
+          openedfilepath = "";
+          TitleFileNameLabel.Text = openedfilepath;
           saved = false;
           UnsavedStarLabel.Visibility = Visibility.Visible;
         

@@ -507,8 +507,6 @@ namespace VisualEditor
                         // Path bounds come from its segment points, taken as absolute canvas
                         // coordinates.
                         Point[] builder = (fe as Path).GetSegment().Points.ToArray();
-                        Point point1 = builder[0];
-                        Point point2 = builder[3];
                         for (int j = 0; j < builder.Length; j++)
                         {
                             if (builder[j].Y < top) top = builder[j].Y;

@@ -13,10 +13,6 @@ using System.Xml.Serialization;
 using Fluent;
 using Microsoft.Win32;
 using VisualEditor.Tools;
-using VisualEditor.Reports;
-using VisualEditor.Modules;
-using VisualEditor.Classes;
-using VisualEditor.WindowsFunctions.Extensions;
 using System.Windows.Interop;
 using System.IO.Compression;
 using ColorConverter = System.Windows.Media.ColorConverter;
@@ -27,12 +23,7 @@ using DragEventArgs = System.Windows.DragEventArgs;
 using Line = System.Windows.Shapes.Line;
 using Panel = System.Windows.Controls.Panel;
 using MessageBox = System.Windows.MessageBox;
-using static VisualEditor.WindowsFunctions.Constructor.InterfaceCreator;
-using VisualEditor.Modules.LoadFileModule;
-using static VisualEditor.Modules.MouseModule.MouseEventModule;
-using VisualEditor.Classes.Accessory;
 using VisualEditor.ShapesExtension;
-using VisualEditor.Classes.Scripts;
 
 namespace VisualEditor
 {

@@ -17,7 +17,6 @@ using System.Windows.Threading;
 using Fluent;
 using System.IO;
 using Microsoft.Win32;
-using XAMLEditor;
 using System.Windows.Controls.Primitives;
 using System.Collections;
 

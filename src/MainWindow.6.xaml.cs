@@ -13,7 +13,6 @@ namespace VisualEditor
     using System.Windows.Media;
     using System.Windows.Shapes;
     using System.Xml;
-    using Originals;
     using ShapesExtension;
     using Tools;
     using Point = System.Windows.Point;
@@ -485,7 +484,7 @@ namespace VisualEditor
             // is cleared and the open screen stays as it was.
             if (xDoc != null)       // Exception, проверка на файл не извесного формата
             {
-                CustomNamesPanel.Items.Clear();
+                ClearCustomNamesPanel();
                 RenameListDropDownButton.Header = "События";
                 RenameListDropDownButtonColor.Background = Brushes.Transparent;
                 // Clear

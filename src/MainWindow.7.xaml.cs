@@ -543,7 +543,7 @@ namespace VisualEditor
         }
 
         /// <summary>
-        /// Keeps UidCounter at or above the largest number found in loaded UIDs, so new UIDs do not
+        /// Keeps UidCounter above the largest number found in loaded UIDs, so new UIDs do not
         /// repeat them. An empty UID becomes Loaded plus the next number; a UID with no digits gets
         /// the next number appended.
         /// </summary>
@@ -569,8 +569,8 @@ namespace VisualEditor
                 {
                     int n = int.Parse(u);
 
-                    if (n > selectedTool.UidCounter)
-                        selectedTool.UidCounter = n;
+                    if (n >= selectedTool.UidCounter)
+                        selectedTool.UidCounter = n + 1;
                 }
             }
         }
@@ -600,7 +600,7 @@ namespace VisualEditor
             // fetched; it is then checked against the embedded schema in a second pass.
             fileVec.XmlResolver = null;
             XmlDocument schema = new XmlDocument();
-            schema.LoadXml(Resources.CanvasFileXMLSchema);
+            schema.LoadXml(Properties.Resources.CanvasFileXMLSchema);
             XmlReaderSettings readerSetting = new XmlReaderSettings();
             readerSetting.Schemas.Add(null, new XmlNodeReader(schema));
             readerSetting.ValidationType = ValidationType.Schema;

@@ -41,7 +41,7 @@ namespace VisualEditor
                 {
                     writer.WriteStartDocument();
                     writer.WriteStartElement("Root");
-                    WriteFrameworkElements(writer, selectedTool.Selection);
+                    WriteFrameworkElements(writer, selectedTool.Selection, null);
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                 }
@@ -57,7 +57,7 @@ namespace VisualEditor
                 {
                     writer.WriteStartDocument();
                     writer.WriteStartElement("Root");
-                    WriteFrameworkElements(writer, selectedTool.Selection);
+                    WriteFrameworkElements(writer, selectedTool.Selection, null);
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                 }
@@ -114,7 +114,7 @@ namespace VisualEditor
                     }
                     foreach (XmlNode menuNode in doc.DocumentElement.ChildNodes.OfType<XmlNode>())
                     {
-                        MainLoadingElements(menuNode, bufcanvas.Children, null);
+                        MainLoadingElements(menuNode, bufcanvas.Children, null, false);
                         if (doc.DocumentElement.ChildNodes.Count > defaultLoadingScreenValue)
                         {
                             ProcessStatusPaste(rounder, 100);
@@ -204,21 +204,14 @@ namespace VisualEditor
                             {
                                 shape.SetValue(Canvas.LeftProperty, (shape.GetValue(Canvas.LeftProperty) as double?) - (double)MinX);
                                 shape.SetValue(Canvas.TopProperty, (shape.GetValue(Canvas.TopProperty) as double?) - (double)MinY);
-                                // On the clipboard an ImageBorder carries its image file name in
-                                // Tag. Here it is moved into the attached property and Tag is
-                                // reset to None.
-                                Prop.SetImageFilename(shape, shape.Tag.ToString());
+                                // LoadImage has already put the image file name into the attached
+                                // property.
                                 shape.Tag = ShapesExtension.ShapeTag.None;
                             }
                             else if (shape is ButtonLinkBorder)
                             {
                                 ButtonLinkBorder button = shape as ButtonLinkBorder;
-                                UIElement bbtt = (button.Child as Fluent.Button);
-                                // Event handlers are not part of the serialized XML, so the drag
-                                // handlers are attached again to each pasted button.
-                                bbtt.PreviewMouseDown += selectedTool.Butt_MouseDown;
-                                bbtt.PreviewMouseMove += selectedTool.Butt_MouseMove;
-                                bbtt.PreviewMouseUp += selectedTool.Butt_MouseUp;
+                                // LoadButtonLink has already attached the drag handlers.
                                 button.SetValue(Canvas.LeftProperty, (button.GetValue(Canvas.LeftProperty) as double?) - (double)MinX);
                                 button.SetValue(Canvas.TopProperty, (button.GetValue(Canvas.TopProperty) as double?) - (double)MinY);
                             }
@@ -486,7 +479,7 @@ namespace VisualEditor
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Root");
-                WriteFrameworkElements(writer, HI.FrameworkElementQueue);
+                WriteFrameworkElements(writer, HI.FrameworkElementQueue, null);
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
             }

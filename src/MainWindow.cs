@@ -92,14 +92,13 @@ namespace VisualEditor
             }
 
 
-            // Header is typed object, so == compares references. A header that is a different
-            // string instance with the same text is not found here, and the old entry would stay
-            // next to the new one.
+            // Header is typed object, so the texts are compared by value: an edited table comes
+            // back from the dialog as another string instance with the same name.
             Fluent.MenuItem m = null;
 
             foreach (Fluent.MenuItem item in CustomNamesPanel.Items)
             {
-                if (item.Header == newCustomList.Header)
+                if (Equals(item.Header, newCustomList.Header))
                 {
                     m = item;
                     break;
@@ -157,6 +156,7 @@ namespace VisualEditor
         private void CustomNamesListSelect_Click(object sender, RoutedEventArgs e)
         {
             if (selectedTool == null) return;
+            object shownHeader = RenameListDropDownButton.Header;
             selectedTool.Selection.ForEach(s =>
             {
                 if (!(s is ImageBorder) && !(s is ButtonLinkBorder))
@@ -164,8 +164,9 @@ namespace VisualEditor
                     Fluent.MenuItem selectedItem = sender as Fluent.MenuItem;
                     // Reference comparison on object. Picking the table already shown in the
                     // header is a no-op only when the header holds the same instance that was
-                    // assigned from this item.
-                    if (RenameListDropDownButton.Header != (object)selectedItem.Header)
+                    // assigned from this item. The header shown before the loop is compared, so
+                    // every selected element gets the table.
+                    if (shownHeader != (object)selectedItem.Header)
                     {
 
                         // "Без переименования" is a reserved header that means "clear the table".
@@ -182,16 +183,13 @@ namespace VisualEditor
                             };
                             SelectedTool_AddHistoryAction(hi);
                             Prop.SetCustomNames(s, selectedItem.Header.ToString());
-                            // The header is updated inside the per-element loop. After the first
-                            // element the header equals the item header, so the check above skips
-                            // all remaining selected elements.
                             RenameListDropDownButton.Header = selectedItem.Header;
                         }
                         else
                         {
                             // "События" is the header shown when no table is set. When it is
                             // already shown, clearing records no history.
-                            if (RenameListDropDownButton.Header.ToString() != "События")
+                            if (shownHeader.ToString() != "События")
                             {
                                 List<FrameworkElement> HistList = new List<FrameworkElement>();
                                 HistList.Add(s);
@@ -517,7 +515,7 @@ namespace VisualEditor
         /// </summary>
         private void NewFileMainMenuButton_MouseDown(object sender, RoutedEventArgs e)
         {
-            CustomNamesPanel.Items.Clear();
+            ClearCustomNamesPanel();
             RenameListDropDownButton.Header = "События";
             RenameListDropDownButtonColor.Background = System.Windows.Media.Brushes.Transparent;
 
@@ -554,6 +552,16 @@ namespace VisualEditor
             openedfilepath = "";
             TitleFileNameLabel.Text = openedfilepath;
             UnsavedStarLabel.Visibility = Visibility.Hidden;
+        }
+
+        /// <summary>
+        /// Drops the event tables from the menu, keeping the reserved «Без переименования» item.
+        /// </summary>
+        private void ClearCustomNamesPanel()
+        {
+            foreach (Fluent.MenuItem item in CustomNamesPanel.Items.OfType<Fluent.MenuItem>().ToList())
+                if (item.Header.ToString() != "Без переименования")
+                    CustomNamesPanel.Items.Remove(item);
         }
         #endregion
 

@@ -163,7 +163,7 @@ namespace VisualEditor
             {
                 ArrayList GD = new ArrayList();
                 ArrayList IO = new ArrayList();
-                FrameworkElement Cord_DINF;
+                Rectangle Cord_DINF;
 
                 foreach (Device DEV in PULT.Devices)
                 {
@@ -198,7 +198,7 @@ namespace VisualEditor
                         Prop.SetIO(fe, IOAdr);
                         Prop.SetDevType(fe, "IINP");
                         Prop.SetID(fe, DEV.IONames[j]);
-                        Prop.SetCustomNames(fe, DEV.Table);
+                        Prop.SetCustomNames(fe, EventTable.FirstOrDefault(t => t.Key == DEV.Table).Value);
 
                         // The element is always created and tagged, but only loops with
                         // non-default names are added to the screen.
@@ -220,7 +220,7 @@ namespace VisualEditor
                     Prop.SetIO(Cord, 4);
                     Prop.SetDevType(Cord, "DINF");
                     Prop.SetID(Cord, DEV.Name);  
-                    Prop.SetCustomNames(Cord, DEV.Table);
+                    Prop.SetCustomNames(Cord, EventTable.FirstOrDefault(t => t.Key == DEV.Table).Value);
 
                     GD.Add(Cord);
                 }

@@ -11,7 +11,6 @@ using Fluent;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using System.Windows.Controls.Primitives;
-using visual_editor;
 
 namespace VisualEditor
 {

@@ -5,7 +5,6 @@ using Xceed.Wpf.Toolkit;
 using System.Linq;
 using System.Windows.Controls;
 using System.Xml;
-using visual_editor;
 using System.Collections.Generic;
 using System.IO;
 using System;
