@@ -139,7 +139,7 @@ namespace VisualEditor
                                             // DrawTool.CalculateRotationFix is then called with
                                             // the old and new rotations, so the element does not
                                             // jump when the centre moves.
-                                            if (rt.CenterY != rotate.CenterY)
+                                            if (rt.CenterX != rotate.CenterX || rt.CenterY != rotate.CenterY)
                                                 DrawTool.CalculateRotationFix((FrameworkElement)selection, rt, rotate);
 
                                             rt.Angle = AngleDoubleUpDown.Value.Value;

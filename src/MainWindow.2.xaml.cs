@@ -453,7 +453,7 @@
 
         // Finds the column for this address, but stops at the column after the one last opened, so
         // columns open in order.
-        while (addr > divider && i + 1 < SectionDividers.Length)//Moving to a new column if needed
+        while (addr >= divider && i + 1 < SectionDividers.Length)//Moving to a new column if needed
         {
           i++;
           if (DeviderState < i)
@@ -463,7 +463,7 @@
     
         // Entering a new column restarts y at the bottom of the section, below its title, the same
         // start NewPult gives the first device.
-        if (addr > divider && DeviderState != i)
+        if (addr >= divider && DeviderState != i)
         {
           y = 1080 - (SectionHeight * 2);//setting y position as the botton of columns
           y = y - (SectionHeight / 2);//column section in each template has additional heights
@@ -879,6 +879,7 @@
           ImportProgressBar.Value = 0;
           ImportProgressBarLabel.Text = "0%";
           CSPults.Clear();
+          CSTextLength = PPTextLength = IOTextLength = 1;
           if (!byte.TryParse(CCNumberTextBox.Text, out SystemNumber))
           {
             SystemNumber = 0;

@@ -36,12 +36,8 @@ namespace VisualEditor
                 for (int k = 0; k < ((SectionPult)CSPults[i]).Devices.Count; k++)
                 {
                     bool f = false;
-                    // The list is scanned once, in insertion order, and k moves forward at most
-                    // one step per matching index. With duplicates at indexes 2 and 3 and k at 2,
-                    // k becomes 3 only; whether a further skip happens depends on the order of
-                    // indexes in the list.
-                    foreach (int inn in IndexsLoop)
-                        if (inn == k) k++;
+                    // k moves past every index already folded in, whatever order they were added in.
+                    while (IndexsLoop.Contains(k)) k++;
                     // The skip above can push k past the end, so the loop stops here before
                     // Devices[k] is read.
                     if (k >= ((SectionPult)CSPults[i]).Devices.Count) break;
@@ -67,6 +63,7 @@ namespace VisualEditor
                         Device device = new Device();
                         device.Addr = ((Device)((SectionPult)CSPults[i]).Devices[k]).Addr;
                         device.Name = ((Device)((SectionPult)CSPults[i]).Devices[k]).Name;
+                        device.Table = ((Device)((SectionPult)CSPults[i]).Devices[k]).Table;
                         // The array reference is shared with the original device until
                         // Array.Resize below replaces it with a larger copy.
                         device.IONames = ((Device)((SectionPult)CSPults[i]).Devices[k]).IONames;
@@ -384,7 +381,7 @@ namespace VisualEditor
                 SelectedTool_AddHistoryAction(item);
                 // MaxZorder is raised before use, so the element always lands strictly above every
                 // index handed out so far.
-                MaxZorder++;
+                MaxZorder = Math.Max(MaxZorder, canvas.Children.OfType<UIElement>().Max(Panel.GetZIndex)) + 1;
                frameworkElement.SetValue(Canvas.ZIndexProperty, MaxZorder);
                 Z_DoubleUpDown.Value = MaxZorder;
             }
@@ -406,7 +403,7 @@ namespace VisualEditor
                 SelectedTool_AddHistoryAction(item);
                 // Mirror of the top action: MinZorder goes down first, so the element lands
                 // strictly below all earlier indexes.
-                MinZorder--;
+                MinZorder = Math.Min(MinZorder, canvas.Children.OfType<UIElement>().Min(Panel.GetZIndex)) - 1;
                 frameworkElement.SetValue(Canvas.ZIndexProperty, MinZorder);
                 Z_DoubleUpDown.Value = MinZorder;
             }
@@ -476,11 +473,12 @@ namespace VisualEditor
                 GroupBorder frameworkElement = new GroupBorder();
                 Canvas canvas = new Canvas();
                 frameworkElement.Style = DrawTool.CalculateBorderStyle(Brushes.Transparent);
-                List<FrameworkElement> UidQueue = new List<FrameworkElement>();
+                // The history holds the members as they stand on the page, before they move into
+                // the group's coordinates.
+                List<FrameworkElement> UidQueue = CopyElements(selectedTool.Selection);
                 for (int i = 0; i < selectedTool.Selection.Count; i++)
                 {
                     FrameworkElement fe = selectedTool.Selection[i];
-                    UidQueue.Add(fe);
                     // The child is detached from the main canvas before it is added to the group
                     // canvas, since an element can have only one visual parent.
                     this.canvas.Children.Remove(fe);
@@ -586,12 +584,14 @@ namespace VisualEditor
                 // The Uid is made unique with the tool's counter, which is advanced right after.
                 frameworkElement.Uid = "Group" + selectedTool.UidCounter;
                 selectedTool.UidCounter++;
+                frameworkElement.Tag = ShapeTag.None;
                 this.canvas.Children.Add(frameworkElement);
                 // The group goes first in the history queue and its members follow. Undo
                 // presumably reads it in that order, and IsGroup 1 marks a grouping.
                 UidQueue.Insert(0, (FrameworkElement)frameworkElement);
                 HistoryItem item = new HistoryItem();item.FrameworkElementQueue = UidQueue;item.Remove = false;item.IsGroup = 1;item.Action = "Собрана группа";
                 SelectedTool_AddHistoryAction(item);
+                selectedTool.selectShape(frameworkElement, true);
             }
         }
 
@@ -624,6 +624,7 @@ namespace VisualEditor
                         }
                     }                    
                 }
+                selectedTool.selectShapes(null);
             }
         }
 
@@ -650,6 +651,8 @@ namespace VisualEditor
             // by the same amount, so their relative order is kept. With group 10 and members 2 and
             // 5, diff is 5, giving 7 and 10.
             int diff = Canvas.GetZIndex(groupBorder) - Zindex;
+            // The history holds the group with its members, as it was before they leave it.
+            FrameworkElement groupCopy = CopyElements(new List<FrameworkElement> { groupBorder })[0];
             List<FrameworkElement> UidQueue = new List<FrameworkElement>();
             // Children are always taken from index 0. A child type matched by no branch is never
             // removed, so the loop would not end.
@@ -725,7 +728,7 @@ namespace VisualEditor
             }
             // The group goes first in the queue, then the released members. IsGroup 2 marks an
             // ungroup.
-            UidQueue.Insert(0, groupBorder);
+            UidQueue.Insert(0, groupCopy);
             HistoryItem item = new HistoryItem();item.FrameworkElementQueue = UidQueue;item.Remove = false;item.IsGroup = 2;item.Action = "Группа разобрана"; 
             SelectedTool_AddHistoryAction(item);
             // Clearing Child detaches the now-empty inner canvas before the border leaves the main

@@ -567,8 +567,8 @@ namespace VisualEditor
                 writer.Flush();
             }
             // The recent-files list is updated before the written file is checked, so the path is
-            // recorded even if the check below fails.
-            SaveToSettings(filename, crushed);
+            // recorded even if the check below fails. The autosave copy is not a recent file.
+            SaveToSettings(crushed == "yes" ? null : filename, crushed);
             // The saved file is read back, and an error is shown if it cannot be loaded as XML.
             if (GetXmlFromFile(filename, false) == null) MessageBox.Show("Ошибка при формировании файла " + filename, "VisualEditor - Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
             // With crushed set to "yes", the file is written but the window's open-file path,

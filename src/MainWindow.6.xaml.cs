@@ -610,7 +610,6 @@ namespace VisualEditor
                 Brush settedbrush = GetShapeBrushFromFile(x);
                 stackpanel.Background = settedbrush;
                 stackpanel.Uid = x.Attributes["UID"].Value;
-                CountUid(stackpanel);
                 foreach (XmlNode n in rows.ChildNodes)            //separator
                 {
                     var separator = new System.Windows.Controls.Separator();
@@ -696,7 +695,6 @@ namespace VisualEditor
                 Brush settedbrush = GetShapeBrushFromFile(x);
                 stackpanel.Background = settedbrush;
                 stackpanel.Uid = x.Attributes["UID"].Value;
-                CountUid(stackpanel);
                 foreach (XmlNode n in rows.ChildNodes)            //separator
                 {
                     var separator = new System.Windows.Controls.Separator();

@@ -166,6 +166,9 @@ namespace VisualEditor
             if (result == true)
             {
                 Load(AppDomain.CurrentDomain.BaseDirectory + "temp.vme");
+                openedfilepath = "";
+                TitleFileNameLabel.Text = openedfilepath;
+                SimpleSaveButton.IsEnabled = false;
                 saved = false;
                 UnsavedStarLabel.Visibility = System.Windows.Visibility.Visible;
                 return;

@@ -62,16 +62,16 @@ namespace VisualEditor
                     writer.WriteEndDocument();
                 }
                 string bufstring = strbuilder.ToString();
-                // Each element's index is recorded before it is removed, so the history item holds
-                // each element's original position in canvas.Children.
+                // Every index is recorded, in ascending order, before anything is removed, so the
+                // history item holds each element's original position in canvas.Children.
                 List<FrameworkElement> bufListFE = new List<FrameworkElement>();
                 List<int> bufListInt = new List<int>();
-                foreach (FrameworkElement f in selectedTool.Selection)
+                foreach (FrameworkElement f in selectedTool.Selection.OrderBy(f => canvas.Children.IndexOf(f)))
                 {
                     bufListFE.Add(f);
                     bufListInt.Add(canvas.Children.IndexOf(f));
-                    canvas.Children.Remove(f);
                 }
+                bufListFE.ForEach(f => canvas.Children.Remove(f));
                 HistoryItem hi = new HistoryItem();
                 hi.FrameworkElementQueue = bufListFE;
                 hi.indexInCollection = bufListInt;
@@ -470,6 +470,28 @@ namespace VisualEditor
             }
 
         }
+        /// <summary>
+        /// Copies elements through the XML the history writes, so that a history item can keep
+        /// them as they are now while the originals change.
+        /// </summary>
+        private List<FrameworkElement> CopyElements(List<FrameworkElement> elements)
+        {
+            StringBuilder strbuilder = new StringBuilder();
+            using (StringWriter strwriter = new StringWriter(strbuilder))
+            using (XmlWriter writer = new XmlTextWriter(strwriter))
+            {
+                writer.WriteStartElement("Root");
+                WriteFrameworkElements(writer, elements, null);
+                writer.WriteEndElement();
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(strbuilder.ToString());
+            List<FrameworkElement> copies = new List<FrameworkElement>();
+            foreach (XmlNode node in doc.DocumentElement.ChildNodes)
+                MainLoadingElements(node, copies, null, false);
+            return copies;
+        }
+
         //после добавление новой функции в историю, удаляются все из redo и панель записей redo
         private void SelectedTool_AddHistoryAction(HistoryItem HI)
         {
@@ -489,9 +511,9 @@ namespace VisualEditor
 
             foreach (FrameworkElement e in HI.FrameworkElementQueue)
             {
-                // Deleted elements are also taken out of the elements panel when the deletion is
-                // recorded.
-                if (HI.Action == "Объекты удалены" || HI.Action == "Объект удален")
+                // Deleted and cut elements are also taken out of the elements panel when the
+                // deletion is recorded.
+                if (HI.Action == "Объекты удалены" || HI.Action == "Объект удален" || HI.Action == "Вырезать")
                 {
                     RemoveItemFromElementsPanel(e);
                 }
@@ -638,9 +660,10 @@ namespace VisualEditor
                     word = "действия";
                 }
             }
-            UndoPanelLabel.Content = string.Format("Отменить {0} {1}.", first, word);
             if (lbi.Tag.ToString() != "undo")
                 RedoPanelLabel.Content = string.Format("Вернуть {0} {1}.", first, word);
+            else
+                UndoPanelLabel.Content = string.Format("Отменить {0} {1}.", first, word);
         }
         #region scroll
 

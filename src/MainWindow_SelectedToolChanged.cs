@@ -197,15 +197,16 @@ namespace VisualEditor
             PP_GroupBox.IsEnabled = true;
             ActivatorGroupBox.IsEnabled = true;
             DeviceNameGroupBox.IsEnabled = true;
-            // The first menu item whose header matches the stored name is applied through its own
-            // click handler and the search stops; while no match has been found, each item reset
-            // the button to the default "События" header with a transparent colour. An empty list
-            // leaves the header unchanged.
+            // The first menu item whose header matches the stored name is shown on the button and
+            // the search stops; while no match has been found, each item reset the button to the
+            // default "События" header with a transparent colour. An empty list leaves the header
+            // unchanged.
             foreach (Fluent.MenuItem mi in CustomNamesPanel.Items)
             {
                 if (mi.Header.ToString() == Prop.GetCustomNames(s))
                 {
-                    CustomNamesListSelect_Click(mi, null);
+                    RenameListDropDownButton.Header = mi.Header;
+                    RenameListDropDownButtonColor.Background = mi.BorderBrush;
                     break;
                 }
                 else

@@ -67,6 +67,7 @@ namespace VisualEditor
                         FrameworkElement itemToDelete = new FrameworkElement();
                         foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[item].Uid) { itemToDelete = existingItem; break; } }
                         canvas.Children.Remove(itemToDelete);
+                        RemoveItemFromElementsPanel(itemToDelete);
                     }
                     else if (h.IsGroup == 1)
                     {
@@ -264,6 +265,7 @@ namespace VisualEditor
                         // Redo appends elements with no saved index, so restored items end up on
                         // top of the z-order.
                         canvas.Children.Add(h.FrameworkElementQueue[item]);
+                        MakeItemsForElementsPanel(h.FrameworkElementQueue[item]);
                     }
                     else if (h.IsGroup == 2)
                     {
