@@ -184,7 +184,9 @@ namespace VisualEditor.Tools
 			canvas.MouseLeave += (s, e) => Unhover();
 			canvas.LostMouseCapture += (s, e) => { if (e.OriginalSource == canvas && gesture != Gesture.None) CancelDrawing(); };
 			canvas.Loaded += (s, e) => AttachOverlay();
-			canvas.LayoutUpdated += (s, e) => { if (frames.Count > 0 || Selection.Count > 0) UpdateFrames(); };
+			// Undo and redo rebuild elements behind the tool's back, so the selection drops those
+			// that left the canvas before anything (Ctrl+X, the ribbon) uses it again.
+			canvas.LayoutUpdated += (s, e) => { PruneSelection(); if (frames.Count > 0 || Selection.Count > 0) UpdateFrames(); };
 			workspace.MouseWheel += Workspace_MouseWheel;
 			window.PreviewKeyDown += Window_PreviewKeyDown;
 
@@ -528,7 +530,7 @@ namespace VisualEditor.Tools
 		/// </summary>
 		private void PruneSelection()
 		{
-			if (Selection.RemoveAll(el => !canvas.Children.Contains(el)) > 0)
+			if (Selection.RemoveAll(el => el.Parent != canvas) > 0)
 				OnSelectionChanged();
 		}
 
@@ -815,20 +817,16 @@ namespace VisualEditor.Tools
 			if (!ctrl && Selection.Count == 1 && dots.Source == Selection[0])
 			{
 				var dot = HandleAt(p);
-				if (dot != null)
+				var el = Selection[0];
+				// The centre handle is a press on the shape (a drag moves it), and a double-click
+				// on any handle of a label still opens its editing.
+				if (dot != null && (IsBoxLike(el) && dot.RectPoint == RectPoints.Center || clickCount == 2 && el is Label))
+					target = el;
+				else if (dot != null)
 				{
-					var el = Selection[0];
-					if (IsBoxLike(el) && dot.RectPoint == RectPoints.Center)
-					{
-						pressed = el;
-						Begin(Gesture.Press, p);
-					}
-					else
-					{
-						snapshots = new List<Snapshot> { Take(el) };
-						dragDot = dot;
-						Begin(Gesture.Resize, p);
-					}
+					snapshots = new List<Snapshot> { Take(el) };
+					dragDot = dot;
+					Begin(Gesture.Resize, p);
 					return;
 				}
 			}
@@ -1530,9 +1528,11 @@ namespace VisualEditor.Tools
 
 		private MultiBinding DotBinding(DrawToolDot dot, string coordinate)
 		{
-			var binding = new MultiBinding { Converter = dotConverter, Mode = BindingMode.OneWay };
-			binding.Bindings.Add(new Binding(coordinate) { Source = dot, Mode = BindingMode.OneWay });
-			binding.Bindings.Add(new Binding("DotSize") { Source = dots, Mode = BindingMode.OneWay });
+			// One-time: the dots never change (SetSource makes new ones), and a live binding to
+			// these plain objects would keep every discarded handle alive.
+			var binding = new MultiBinding { Converter = dotConverter, Mode = BindingMode.OneTime };
+			binding.Bindings.Add(new Binding(coordinate) { Source = dot, Mode = BindingMode.OneTime });
+			binding.Bindings.Add(new Binding("DotSize") { Source = dots, Mode = BindingMode.OneTime });
 			return binding;
 		}
 
