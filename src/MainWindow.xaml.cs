@@ -169,6 +169,8 @@ namespace VisualEditor
                 {
                     ArrayList T = new ArrayList();
                     FrameworkElement Cord;
+                    // Tables are keyed by name everywhere else; the device holds the table's index.
+                    string tableName = EventTable.FirstOrDefault(t => t.Key == DEV.Table).Value;
 
                     for (byte j = 0; j < DEV.IONames.Length; j++)
                     {
@@ -198,7 +200,7 @@ namespace VisualEditor
                         Prop.SetIO(fe, IOAdr);
                         Prop.SetDevType(fe, "IINP");
                         Prop.SetID(fe, DEV.IONames[j]);
-                        Prop.SetCustomNames(fe, EventTable.FirstOrDefault(t => t.Key == DEV.Table).Value);
+                        Prop.SetCustomNames(fe, tableName);
 
                         // The element is always created and tagged, but only loops with
                         // non-default names are added to the screen.
@@ -220,7 +222,7 @@ namespace VisualEditor
                     Prop.SetIO(Cord, 4);
                     Prop.SetDevType(Cord, "DINF");
                     Prop.SetID(Cord, DEV.Name);  
-                    Prop.SetCustomNames(Cord, EventTable.FirstOrDefault(t => t.Key == DEV.Table).Value);
+                    Prop.SetCustomNames(Cord, tableName);
 
                     GD.Add(Cord);
                 }
