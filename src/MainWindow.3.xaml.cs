@@ -603,6 +603,8 @@ namespace VisualEditor
             ungroupButton.IsChecked = false;
             if (selectedTool != null)
             {
+                // A group in the selection means an ungroup runs; only then is the selection cleared.
+                bool ungrouped = selectedTool.Selection.OfType<GroupBorder>().Any();
                 if (selectedTool.Selection.Count == 1)
                 {
                     FrameworkElement frameworkElement = selectedTool.Selection.First();
@@ -624,7 +626,7 @@ namespace VisualEditor
                         }
                     }                    
                 }
-                selectedTool.selectShapes(null);
+                if (ungrouped) { selectedTool.selectShapes(null); }
             }
         }
 

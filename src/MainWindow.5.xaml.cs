@@ -627,13 +627,13 @@ namespace VisualEditor
                     writer.WriteAttributeString("Path", filename);
                     writer.WriteEndElement();
                 }
-                int pos = 0;
+                // pos counts the files written, the current one included, so the list holds at
+                // most five files.
+                int pos = (filename != null) ? 1 : 0;
                 foreach (string s in list)
                 {
                     pos++;
-                    // pos < 5 keeps at most four older entries, so the list holds at most five
-                    // files counting the current one.
-                    if (pos < 5)
+                    if (pos <= 5)
                     {
                         writer.WriteStartElement("File");
                         writer.WriteAttributeString("Path", s);

@@ -538,8 +538,8 @@ namespace VisualEditor
                 // Loading end
                 canvas.Visibility = Visibility.Visible;
                 ElementsPanel.Visibility = Visibility.Visible;
-                // Save path to settings
-                SaveToSettings(filename, "no");
+                // Save path to settings; the autosave copy is not a recent file.
+                SaveToSettings(filename == AppDomain.CurrentDomain.BaseDirectory + "temp.vme" ? null : filename, "no");
                 openedfilepath = filename;
                 TitleFileNameLabel.Text = openedfilepath;
                 SimpleSaveButton.IsEnabled = true;
@@ -610,6 +610,7 @@ namespace VisualEditor
                 Brush settedbrush = GetShapeBrushFromFile(x);
                 stackpanel.Background = settedbrush;
                 stackpanel.Uid = x.Attributes["UID"].Value;
+                CountUid(stackpanel, false);
                 foreach (XmlNode n in rows.ChildNodes)            //separator
                 {
                     var separator = new System.Windows.Controls.Separator();
@@ -695,6 +696,7 @@ namespace VisualEditor
                 Brush settedbrush = GetShapeBrushFromFile(x);
                 stackpanel.Background = settedbrush;
                 stackpanel.Uid = x.Attributes["UID"].Value;
+                CountUid(stackpanel, false);
                 foreach (XmlNode n in rows.ChildNodes)            //separator
                 {
                     var separator = new System.Windows.Controls.Separator();

@@ -545,10 +545,12 @@ namespace VisualEditor
         /// <summary>
         /// Keeps UidCounter above the largest number found in loaded UIDs, so new UIDs do not
         /// repeat them. An empty UID becomes Loaded plus the next number; a UID with no digits gets
-        /// the next number appended.
+        /// the next number appended. With rename false (an event table, which devices name by its
+        /// Uid) the Uid is only counted and never changed.
         /// </summary>
-        private void CountUid(FrameworkElement rect)
+        private void CountUid(FrameworkElement rect, bool rename = true)
         {
+            if (!rename && Regex.Match(rect.Uid, @"\d+").Value == "") { return; }
             if (rect.Uid == "")
             {
                 selectedTool.UidCounter++;

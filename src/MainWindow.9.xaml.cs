@@ -548,6 +548,9 @@ namespace VisualEditor
                 if (stack == true)
                 {
                     HistoryUndo.Push(buf);
+                    // A merged change still marks the document as unsaved and shows the star.
+                    saved = false;
+                    this.UnsavedStarLabel.Visibility = System.Windows.Visibility.Visible;
                     return;
                 }
                 else

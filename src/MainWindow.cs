@@ -571,6 +571,8 @@ namespace VisualEditor
             // 100x40 to 150x60.
             scaleTransform.ScaleX = zoomSlider.Value;
             scaleTransform.ScaleY = zoomSlider.Value;
+            // The scroll bars follow the new scale once the window is laid out.
+            if (IsLoaded) { CalculateScrollBar(); }
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)

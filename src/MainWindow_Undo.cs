@@ -252,6 +252,8 @@ namespace VisualEditor
                             if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ProcessStatusPaste(increaseP, 100); }
                         }
                     }
+                    // Added elements are listed before SortElementsPanel updates the count.
+                    else { MakeItemsForElementsPanel(h.FrameworkElementQueue[item]); }
                 }
                 SortElementsPanel();
                 ElementsPanel.Visibility = Visibility.Visible;
@@ -265,7 +267,6 @@ namespace VisualEditor
                         // Redo appends elements with no saved index, so restored items end up on
                         // top of the z-order.
                         canvas.Children.Add(h.FrameworkElementQueue[item]);
-                        MakeItemsForElementsPanel(h.FrameworkElementQueue[item]);
                     }
                     else if (h.IsGroup == 2)
                     {
