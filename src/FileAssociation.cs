@@ -16,22 +16,26 @@ namespace VisualEditor
             string icon,
             string application)
         {
-            // The extension key's default value is always written, even when progID is null or
-            // empty, so an existing association can be overwritten with nothing.
-            Registry.ClassesRoot.CreateSubKey(extension).SetValue("", progID);
+            // Nothing is written without a progID, so an existing association is never
+            // overwritten with nothing.
             if (progID != null && progID.Length > 0)
+            {
+                using (RegistryKey ext = Registry.ClassesRoot.CreateSubKey(extension))
+                    ext.SetValue("", progID);
                 using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(progID))
                 {
                     if (description != null)
                         key.SetValue("", description);
                     if (icon != null)
-                        key.CreateSubKey("DefaultIcon").SetValue("", ToShortPathName(icon));
-                    // Short paths contain no spaces, so the command needs no quotes around the
-                    // program; "%1" is quoted because the opened file's path may have spaces.
+                        using (RegistryKey iconKey = key.CreateSubKey("DefaultIcon"))
+                            iconKey.SetValue("", ToShortPathName(icon));
+                    // The program is quoted because a long name kept by a failed conversion may
+                    // have spaces; "%1" is quoted because the opened file's path may have spaces.
                     if (application != null)
-                        key.CreateSubKey(@"Shell\Open\Command")
-                            .SetValue("", ToShortPathName(application) + " \"%1\"");
+                        using (RegistryKey command = key.CreateSubKey(@"Shell\Open\Command"))
+                            command.SetValue("", "\"" + ToShortPathName(application) + "\" \"%1\"");
                 }
+            }
         }
 
         public static bool IsAssociated(string extension)
@@ -39,11 +43,11 @@ namespace VisualEditor
             bool assocFileFormat = false;
             // Counts the extension as associated whenever its key exists, whatever program it
             // points to.
-            var extSub = Registry.ClassesRoot.OpenSubKey(extension);
-            if (extSub != null)
-            {
-                assocFileFormat = true;
-            }
+            using (var extSub = Registry.ClassesRoot.OpenSubKey(extension))
+                if (extSub != null)
+                {
+                    assocFileFormat = true;
+                }
 
             return assocFileFormat;
             
@@ -52,11 +56,13 @@ namespace VisualEditor
 
         private static string ToShortPathName(string longName)
         {
-            // Room for 1000 characters; the call's return value is not checked, so a failed or
-            // too-long conversion yields whatever is in the buffer, possibly an empty string.
+            // Room for 1000 characters; a failed or too-long conversion keeps the long name, so
+            // an icon or command is never registered empty.
             StringBuilder s = new StringBuilder(1000);
             uint iSize = (uint) s.Capacity;
-            GetShortPathName(longName, s, iSize);
+            uint length = GetShortPathName(longName, s, iSize);
+            if (length == 0 || length >= iSize)
+                return longName;
             return s.ToString();
         }
     }

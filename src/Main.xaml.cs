@@ -69,8 +69,9 @@ namespace VisualEditor
                     {
                         // A null Tag marks a value that was set from code, for example when a
                         // selection loads its values into the fields. Only a Tagged change is
-                        // recorded and applied, so loading a selection adds no history entry.
-                        if (dud.Tag != null)
+                        // recorded and applied, so loading a selection adds no history entry. A
+                        // cleared field holds no value and changes nothing.
+                        if (dud.Tag != null && dud.Value.HasValue)
                         {
                             List<FrameworkElement> fe = new List<FrameworkElement>();
                             fe.Add(selection);
@@ -98,7 +99,6 @@ namespace VisualEditor
                             switch (dud.Name)
                             {
                                 case "WidthDoubleUpDown":
-                                    // Value.Value throws if the field was cleared and holds null.
                                     selection.Width = WidthDoubleUpDown.Value.Value;
                                     break;
                                 case "HeightDoubleUpDown":
@@ -293,7 +293,7 @@ namespace VisualEditor
                     // Images and link buttons carry no device address and are skipped. Every other
                     // selected element gets its own history entry.
                     if (!(s is ImageBorder) && !(s is ButtonLinkBorder))
-                        if (dud.Tag != null)
+                        if (dud.Tag != null && dud.Value.HasValue)
                         {
                             List<FrameworkElement> fe = new List<FrameworkElement>();
                             fe.Add(s);

@@ -86,7 +86,7 @@
 
         // A spinner value above 1 overrides the divider-based count: the section is drawn that
         // many devices wide.
-        if (CrazyDeviderUpDown.Value.Value > 1)
+        if (CrazyDeviderUpDown.Value > 1)
         {
           columnCount = (byte)CrazyDeviderUpDown.Value.Value;
         }
@@ -158,7 +158,7 @@
           // The tallest column sets the outline size; the two added rows leave room for the
           // section title and address.
           finalWidth = (maxRows + 2) * SectionHeight;
-          if (CrazyDeviderUpDown.Value.Value > 1)
+          if (CrazyDeviderUpDown.Value > 1)
           {
             double deviderTestHeight = maxRows;
             // With forced columns the rows are shared among them; for example 10 rows over 3
@@ -216,7 +216,7 @@
               maxRows = j;
           }
 
-          if (CrazyDeviderUpDown.Value.Value > 1)
+          if (CrazyDeviderUpDown.Value > 1)
           {
           
             double deviderTestHeight = maxRows;
@@ -495,7 +495,7 @@
           height = (int) (SectionHeight * 1.5);
         }
 
-        if (CrazyDeviderUpDown.Value.Value>1)
+        if (CrazyDeviderUpDown.Value>1)
         {
           // With forced columns the address picks the column in turn: for 3 columns, addresses 1,
           // 2, 3 go to columns 1, 2, 3 and address 4 to column 1 again.
@@ -850,6 +850,13 @@
         // tables from two files never mix.
         if (openDialog.ShowDialog() == true)//closing all elements not needed in the next import
         {
+          XmlDocument xmlDoc = new XmlDocument();
+          // With no resolver, external DTDs and entities in the file are not fetched while
+          // loading. The file is read before anything is cleared, so a file that is not XML
+          // leaves the current screen as it was.
+          xmlDoc.XmlResolver = null;
+          try { xmlDoc.Load(openDialog.FileName); }
+          catch (XmlException ex) { MessageBox.Show(ex.Message); return; }
           ClearCustomNamesPanel();
           RenameListDropDownButton.Header = "События";
           RenameListDropDownButtonColor.Background = Brushes.Transparent;
@@ -894,11 +901,6 @@
           }
         
         
-          XmlDocument xmlDoc = new XmlDocument();
-          // With no resolver, external DTDs and entities in the file are not fetched while
-          // loading.
-          xmlDoc.XmlResolver = null;
-          xmlDoc.Load(openDialog.FileName);
           XMLFileLoader(xmlDoc, openDialog.FileName);
 
           var inner_worker = new BackgroundWorker();

@@ -135,8 +135,8 @@ namespace VisualEditor
             // ProgressPercentage is added to the current value, so each report is an increment and
             // not an absolute position. A report of 15 moves the bar 15 points further.
             ImportProgressBarLabel.Text = ImportProgressBar.Value.ToString() + "%";
-            // ShowDialog blocks until the dialog closes, so each progress report waits on the user
-            // before the handler returns.
+            // ShowDialog lets the bar repaint; Progress closes itself once rendered, so no report
+            // waits on the user.
             Progress Prog = new Progress();
             Prog.ShowDialog();
         }

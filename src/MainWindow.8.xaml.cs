@@ -495,12 +495,13 @@ namespace VisualEditor
             if ((Template == "Iconic") || (Template == "Multi"))
             {
                 // The climb back up undoes each extra icon row added beyond the first two header
-                // sections.
+                // sections and steps over that row's height as well, so the return value below is
+                // this device's top.
                 Multiplier = Multiplier - 2;
 
                 while (Multiplier > 0)
                 {
-                    y = y - SectionHeight;
+                    y = y - SectionHeight * 2;
                     Multiplier--;
                 }
 

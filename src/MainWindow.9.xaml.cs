@@ -464,7 +464,7 @@ namespace VisualEditor
             {
                 StatusText.Content = "Обработка... " + statusprogress.ToString("N0") + "%";
                 Progress pr = new Progress();
-                // ShowDialog blocks the paste loop until the progress window is closed.
+                // ShowDialog lets the status repaint; Progress closes itself once rendered.
                 pr.ShowDialog();
                 progressreport += (percent * multiplier);
             }

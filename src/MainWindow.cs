@@ -706,10 +706,10 @@ namespace VisualEditor
 
         private void CrazyDeviderUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            // Value is nullable; .Value throws if the up-down is cleared. Above 1 the divider list
-            // is locked to the single value 128, and at 1 or below it is editable again while
-            // keeping its last text.
-            if (CrazyDeviderUpDown.Value.Value > 1)
+            // Value is nullable; a cleared up-down counts as 1. Above 1 the divider list is locked
+            // to the single value 128, and at 1 or below it is editable again while keeping its
+            // last text.
+            if (CrazyDeviderUpDown.Value > 1)
             {
                 DeviderTextBox.IsEnabled = false;
                 DeviderTextBox.Text = "128";

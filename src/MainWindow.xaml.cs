@@ -138,7 +138,7 @@ namespace VisualEditor
             // times that value, and DF_CNT is ignored. There is no guard against a zero divisor.
             h = MaxRes / (CSPults.Count + 4 + DF_CNT);
 
-            if ((int)CrazyDeviderUpDown.Value > 1)
+            if (CrazyDeviderUpDown.Value > 1)
             {
                 h = MaxRes / (CSPults.Count * (int)CrazyDeviderUpDown.Value + 4);
             }
