@@ -580,7 +580,7 @@ namespace VisualEditor
                 saved = true;
                 UnsavedStarLabel.Visibility = Visibility.Hidden;
                 SimpleSaveButton.IsEnabled = true;
-                drawingTimer.Start();
+                autosaveTimer.Start();
                 StatusText.Content = $"Файл {filename} сохранен.";
                 AddtoRecentMenu(false);
             }

@@ -117,7 +117,7 @@ namespace VisualEditor
                         MainLoadingElements(menuNode, bufcanvas.Children, null, false);
                         if (doc.DocumentElement.ChildNodes.Count > defaultLoadingScreenValue)
                         {
-                            ProcessStatusPaste(rounder, 100);
+                            ShowProcessingProgress(rounder, 100);
                         }
                     }
                     rounder = 50.0 / bufcanvas.Children.Count;
@@ -260,7 +260,7 @@ namespace VisualEditor
                             canvas.Children.Add(shape);
                             if (doc.DocumentElement.ChildNodes.Count > defaultLoadingScreenValue)
                             {
-                                ProcessStatusPaste(rounder, 100);
+                                ShowProcessingProgress(rounder, 100);
                             }
                             MakeItemsForElementsPanel(shape);
                         }
@@ -452,7 +452,7 @@ namespace VisualEditor
             UndoSplitButton_Click(null, null);
         }
 
-        private void ProcessStatusPaste(double percent, double multiplier)
+        private void ShowProcessingProgress(double percent, double multiplier)
         {
             // The progress is capped at 100. progressreport moves by percent times multiplier, so
             // with percent 5 and multiplier 100 it rises by 500, and later calls only add to
@@ -463,9 +463,8 @@ namespace VisualEditor
             if (statusprogress > progressreport)
             {
                 StatusText.Content = "Обработка... " + statusprogress.ToString("N0") + "%";
-                Progress pr = new Progress();
                 // ShowDialog lets the status repaint; Progress closes itself once rendered.
-                pr.ShowDialog();
+                new Progress().ShowDialog();
                 progressreport += (percent * multiplier);
             }
 

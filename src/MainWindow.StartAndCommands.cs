@@ -77,7 +77,7 @@ namespace VisualEditor
 
         // Таймер автосохранения
         int defaultLoadingScreenValue = 200;
-        private DispatcherTimer drawingTimer = new DispatcherTimer();
+        private DispatcherTimer autosaveTimer = new DispatcherTimer();
 
 
         public MainWindow()
@@ -103,15 +103,15 @@ namespace VisualEditor
 
 
             // Добавление хендлеров для поля вставки текста
-            DataObject.AddPastingHandler(FontSizeTB, PasteHandler);
+            DataObject.AddPastingHandler(FontSizeTB, FontSizePasteHandler);
             // Numeric position and size boxes share one paste filter, while the font size box uses
             // its own.
-            DataObject.AddPastingHandler(X_DoubleUpDown, PasteHandler2);
-            DataObject.AddPastingHandler(Y_DoubleUpDown, PasteHandler2);
-            DataObject.AddPastingHandler(Z_DoubleUpDown, PasteHandler2);
-            DataObject.AddPastingHandler(WidthDoubleUpDown, PasteHandler2);
-            DataObject.AddPastingHandler(HeightDoubleUpDown, PasteHandler2);
-            DataObject.AddPastingHandler(AngleDoubleUpDown, PasteHandler2);
+            DataObject.AddPastingHandler(X_DoubleUpDown, DoubleUpDownPasteHandler);
+            DataObject.AddPastingHandler(Y_DoubleUpDown, DoubleUpDownPasteHandler);
+            DataObject.AddPastingHandler(Z_DoubleUpDown, DoubleUpDownPasteHandler);
+            DataObject.AddPastingHandler(WidthDoubleUpDown, DoubleUpDownPasteHandler);
+            DataObject.AddPastingHandler(HeightDoubleUpDown, DoubleUpDownPasteHandler);
+            DataObject.AddPastingHandler(AngleDoubleUpDown, DoubleUpDownPasteHandler);
             
 
             CreateConnectedImageList();
@@ -128,10 +128,10 @@ namespace VisualEditor
             MainStructute(null, "Normal", Template1);
             MainStructute(null, "Multi", Template3);
 
-            drawingTimer.Tick += new EventHandler(DrawingTimer_Tick);
+            autosaveTimer.Tick += new EventHandler(AutosaveTimer_Tick);
             // The interval is 600000 ms, so autosave runs every 10 minutes.
-            drawingTimer.Interval = new TimeSpan(0, 0, 0, 0, 600000);
-            drawingTimer.Start();
+            autosaveTimer.Interval = new TimeSpan(0, 0, 0, 0, 600000);
+            autosaveTimer.Start();
         }
 
 
@@ -287,7 +287,7 @@ namespace VisualEditor
             toolsGroup.Visibility = System.Windows.Visibility.Visible;
         }
 
-        private void DrawingTimer_Tick(object sender, EventArgs e)
+        private void AutosaveTimer_Tick(object sender, EventArgs e)
         {
             // Autosave writes to temp.vme with the crash flag "yes" only while there are unsaved
             // changes, so a clean exit can clear the flag.

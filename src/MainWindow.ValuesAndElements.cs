@@ -45,7 +45,7 @@ namespace VisualEditor
         {
             // Only alphabetic input is rejected here; digits, separators and signs still reach the
             // up-down control.
-            if (IsAlphabetic(e.Text, false))
+            if (HasDisallowedChars(e.Text, false))
                 e.Handled = true;
         }
         /// <summary>

@@ -530,7 +530,7 @@ namespace VisualEditor
                     MainLoadingElements(v, canvas.Children, filename, true);
                     if (xDoc.DocumentElement.ChildNodes.Count > defaultLoadingScreenValue)
                     {
-                        ProcessStatusPaste(par, 100);
+                        ShowProcessingProgress(par, 100);
                     }
                 }
                 // Sorting by Z
@@ -548,7 +548,7 @@ namespace VisualEditor
                 AddtoRecentMenu(false);
                 // The progress is forced to completion even for small files that never reported
                 // progress along the way.
-                ProcessStatusPaste(100, 100);
+                ShowProcessingProgress(100, 100);
             }
         }
 

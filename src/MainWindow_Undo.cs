@@ -96,7 +96,7 @@ namespace VisualEditor
                         // the canvas after the swap at the end.
                         buffer.Add(itemToDelete);
                         MakeItemsForElementsPanel(h.FrameworkElementQueue[item]);
-                        if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ProcessStatusPaste(increaseP, 100); }
+                        if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ShowProcessingProgress(increaseP, 100); }
                     }
                 }
                 SortElementsPanel();
@@ -135,7 +135,7 @@ namespace VisualEditor
                         if (h.indexInCollection != null) { canvas.Children.Insert(h.indexInCollection[item], h.FrameworkElementQueue[item]); }
                         else { canvas.Children.Add(h.FrameworkElementQueue[item]); }
                     }
-                    if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ProcessStatusPaste(increaseP, 100); }
+                    if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ShowProcessingProgress(increaseP, 100); }
                 }
                 if (h.Remove) { selectedTool.selectShape(null, true); }
                 else if (h.IsGroup != 1 && h.IsGroup != 2) { selectedTool.selectShape(h.FrameworkElementQueue[h.FrameworkElementQueue.Count - 1], true); }
@@ -249,7 +249,7 @@ namespace VisualEditor
                             // step.
                             if (h.Action != "Объекты удалены" && h.Action != "Объект удален" && h.Action != "Вырезать") { MakeItemsForElementsPanel(h.FrameworkElementQueue[item]); }
                             else { RemoveItemFromElementsPanel(itemToDelete); }
-                            if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ProcessStatusPaste(increaseP, 100); }
+                            if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ShowProcessingProgress(increaseP, 100); }
                         }
                     }
                     // Added elements are listed before SortElementsPanel updates the count.
@@ -289,7 +289,7 @@ namespace VisualEditor
                         h.FrameworkElementQueue[item].Tag = ShapeTag.None;
                         canvas.Children.Add(h.FrameworkElementQueue[item]);
                     }
-                    if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ProcessStatusPaste(increaseP, 100); }
+                    if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ShowProcessingProgress(increaseP, 100); }
                 }
                 if (h.Action == "Объекты удалены" || h.Action == "Объект удален" || h.Action == "Вырезать") { selectedTool.selectShape(null, true); }
                 else if (h.IsGroup != 1 && h.IsGroup != 2) { selectedTool.selectShape(h.FrameworkElementQueue[h.FrameworkElementQueue.Count - 1], true); }

@@ -36,15 +36,14 @@ namespace VisualEditor
             // handlers skip echoes of those programmatic changes.
             if (updatePopup)
             {
-                Brush item = new SolidColorBrush(colorGalleryStandard.SelectedColor.Value);
-                TextSample.Foreground = item;
+                Brush brush = new SolidColorBrush(colorGalleryStandard.SelectedColor.Value);
+                TextSample.Foreground = brush;
                 if (selectedTool != null)
                 {
-                    selectedTool.CurrentBrush = item;
+                    selectedTool.CurrentBrush = brush;
                     if (selectedTool.Selection.Count == 1)
                     {
-                        FrameworkElement fe = selectedTool.Selection.First();
-                        MakeItemsForElementsPanel(fe);
+                        MakeItemsForElementsPanel(selectedTool.Selection.First());
                     }
                 }
             }
@@ -54,10 +53,10 @@ namespace VisualEditor
         {
             if (updatePopup)
             {
-                Brush item = new SolidColorBrush(colorGalleryBorder.SelectedColor.Value);
+                Brush brush = new SolidColorBrush(colorGalleryBorder.SelectedColor.Value);
                 if (selectedTool != null)
                 {
-                    selectedTool.CurrentBorderBrush = item;
+                    selectedTool.CurrentBorderBrush = brush;
                 }
             }
         }
@@ -66,49 +65,49 @@ namespace VisualEditor
         /// Returns true when s contains any character that is not allowed: strict allows digits
         /// only, non-strict also allows ',' and '-'. Empty text returns false.
         /// </summary>
-        private bool IsAlphabetic(string s, bool strict)
+        private bool HasDisallowedChars(string s, bool strict)
         {
-            foreach (var item in s)
+            foreach (var c in s)
             {
                 if (!strict)
                 {
-                    if (!System.Char.IsDigit(item) && item != ',' && item != '-') { return true; }
+                    if (!System.Char.IsDigit(c) && c != ',' && c != '-') { return true; }
                 }
-                else { if (!System.Char.IsDigit(item)) { return true; } }
+                else { if (!System.Char.IsDigit(c)) { return true; } }
             }
             return false;
         }
 
         private void FontSizeTB_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (IsAlphabetic(e.Text, true))
+            if (HasDisallowedChars(e.Text, true))
             {
                 e.Handled = true;
             }
         }
 
-        private void PasteHandler(object sender, DataObjectPastingEventArgs e)
+        private void FontSizePasteHandler(object sender, DataObjectPastingEventArgs e)
         {
-            bool isText = false;
+            bool accepted = false;
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
                 string text = e.DataObject.GetData(typeof(string)) as string;
                 // A paste is accepted only when it is string data made only of allowed characters;
                 // everything else cancels the paste.
-                if (!IsAlphabetic(text, true)) { isText = true; }
+                if (!HasDisallowedChars(text, true)) { accepted = true; }
             }
-            if (!isText) { e.CancelCommand(); }
+            if (!accepted) { e.CancelCommand(); }
         }
 
-        private void PasteHandler2(object sender, DataObjectPastingEventArgs e)
+        private void DoubleUpDownPasteHandler(object sender, DataObjectPastingEventArgs e)
         {
-            bool isText = false;
+            bool accepted = false;
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
                 string text = e.DataObject.GetData(typeof(string)) as string;
-                if (!IsAlphabetic(text, false)) { isText = true; }
+                if (!HasDisallowedChars(text, false)) { accepted = true; }
             }
-            if (!isText) { e.CancelCommand(); }
+            if (!accepted) { e.CancelCommand(); }
         }
 
         private void FontSizeTB_LostFocus(object sender, RoutedEventArgs e)
