@@ -59,7 +59,7 @@
 
         int height = (int) (SectionHeight *1.5);//calculating height of pult
 
-        int finalWidth = 1;//final height of the pult, used to place the section address
+        int finalHeight = 1;//final height of the pult, used to place the section address
 
         byte columnCount = 1;//amount of columns in the pult
 
@@ -157,13 +157,13 @@
 
           // The tallest column sets the outline size; the two added rows leave room for the
           // section title and address.
-          finalWidth = (maxRows + 2) * SectionHeight;
+          finalHeight = (maxRows + 2) * SectionHeight;
           if (CrazyDeviderUpDown.Value > 1)
           {
             double deviderTestHeight = maxRows;
             // With forced columns the rows are shared among them; for example 10 rows over 3
             // columns give ceil(10/3) + 5 = 9 section heights.
-            finalWidth = ((int)Math.Ceiling(deviderTestHeight / CrazyDeviderUpDown.Value.Value) + 5) * SectionHeight;
+            finalHeight = ((int)Math.Ceiling(deviderTestHeight / CrazyDeviderUpDown.Value.Value) + 5) * SectionHeight;
           }
 
           rect.SetValue(Canvas.TopProperty, y - height);
@@ -224,14 +224,14 @@
             // With forced columns, for example 12 rows over 4 columns give ceil(12/4) + 5 = 8
             // extra section heights on top of the 1.5 base.
             height = height + (int)(SectionHeight * newValue);
-            // finalWidth holds the outline height plus a small margin; the address label is placed
+            // finalHeight holds the outline height plus a small margin; the address label is placed
             // just above it.
-            finalWidth = height + 3;
+            finalHeight = height + 3;
           }
           else
           {
             height = height + (SectionHeight * (maxRows + 5));
-            finalWidth = height + 3;
+            finalHeight = height + 3;
           }
 
           // The outline is grown by 2 upward so it reaches just past the tallest column.
@@ -370,7 +370,7 @@
 
             // The address sits above the outline: y has already been moved up by half a section
             // height for the title.
-            double elementY =y - finalWidth - textElement.Height;
+            double elementY =y - finalHeight - textElement.Height;
           
             textElement.SetValue(Canvas.TopProperty, elementY);
             // Shifts the address toward the middle of a multi-column outline; for one column it
@@ -499,18 +499,18 @@
         {
           // With forced columns the address picks the column in turn: for 3 columns, addresses 1,
           // 2, 3 go to columns 1, 2, 3 and address 4 to column 1 again.
-          int tempAddr = addr % CrazyDeviderUpDown.Value.Value;
+          int column = addr % CrazyDeviderUpDown.Value.Value;
           // A device placed beside another one steps back down to share that row, except the first
           // in a row and the very first at the start height.
-          if (tempAddr != 1 && 1080 - (SectionHeight * 2) - (SectionHeight / 2) - SectionHeight != y)
+          if (column != 1 && 1080 - (SectionHeight * 2) - (SectionHeight / 2) - SectionHeight != y)
           {
             y += height;
           }
 
-          if (tempAddr == 0)
-          { tempAddr = CrazyDeviderUpDown.Value.Value; }
+          if (column == 0)
+          { column = CrazyDeviderUpDown.Value.Value; }
 
-          x = x + (SectionWidth * (tempAddr - 1));
+          x = x + (SectionWidth * (column - 1));
            
         }
       
@@ -650,13 +650,13 @@
           if (Template == "Iconic" || Template == "Multi")
           {
 
-            int ich = SectionHeight;
+            int iconSize = SectionHeight;
 
             // IO icons are square and no larger than a quarter of the width, so four fit in a row.
             if (SectionHeight > SectionWidth / 4)
-            { ich = SectionWidth / 4; }
+            { iconSize = SectionWidth / 4; }
 
-            x = x + ich;
+            x = x + iconSize;
 
           }
 
@@ -915,24 +915,23 @@
           {
             // The dividers are parsed and sorted ascending; any empty or out-of-byte value throws
             // and the box is rewritten from the previous dividers.
-            byte[] toArray = Array.ConvertAll(deviderString, byte.Parse);
-            Array.Sort(toArray);
-            SectionDividers = toArray;
+            byte[] dividers = Array.ConvertAll(deviderString, byte.Parse);
+            Array.Sort(dividers);
+            SectionDividers = dividers;
             // 128 is always kept as the last divider so every device address has a column.
             if (SectionDividers[SectionDividers.Length - 1] != 128)
             {
               List<byte> list = new List<byte>();
               bool add = true;
-              foreach (byte dev in SectionDividers)
+              foreach (byte divider in SectionDividers)
               {
-                if(dev==128)
+                if(divider==128)
                 {add=false;}
-                list.Add(dev);
+                list.Add(divider);
               }
               if (add)
               {
-                byte maximum = 128;
-                list.Add(maximum);
+                list.Add(128);
               }
               SectionDividers = list.ToArray();
             }

@@ -24,35 +24,35 @@ namespace VisualEditor
         /// </summary>
         #region Обработка конфигурационного файла
         public byte CCadr;
-        private void MainStructute(BackgroundWorker sender, string Template)
+        private void MainStructute(BackgroundWorker worker, string Template)
         {
             int DF_CNT = 0;
-            int HeightW = 0;
-            int WidthW = 0;
+            int maxRows = 0;
+            int maxDevices = 0;
 
-            int k;
-            int h;
-            double GS;
+            int SectionHeight;
+            int SectionWidth;
+            double leftpoint;
 
-            int count;
+            int dividerIndex;
             byte Divider;
-            int tmpY;
+            int rowCount;
 
             #region Просчет количества входств, количества устройств и расчет масштаба
             #region Просчет количества входов и устройств
             foreach (SectionPult CS in CSPults)
             {
-                count = 0;
+                dividerIndex = 0;
                 // The row dividers restart from the first divider for each section.
-                Divider = SectionDividers[count];
-                tmpY = 1;
+                Divider = SectionDividers[dividerIndex];
+                rowCount = 1;
 
-                bool eOut = false;
+                bool pastLastDivider = false;
 
                 // The width is the largest device count among the sections.
-                if (CS.Devices.Count > WidthW)
+                if (CS.Devices.Count > maxDevices)
                 {
-                    WidthW = CS.Devices.Count;
+                    maxDevices = CS.Devices.Count;
                 }
 
                 foreach (Device PP in CS.Devices)
@@ -60,29 +60,29 @@ namespace VisualEditor
                     #region Разрыв строки
                     // When a device address reaches the current divider, a new row starts. The
                     // next divider is taken and DF_CNT counts the extra row. After the last
-                    // divider, eOut marks the section so that it adds only one extra row in total,
-                    // however many devices pass the last divider.
+                    // divider, pastLastDivider marks the section so that it adds only one extra row
+                    // in total, however many devices pass the last divider.
                     if (PP.Addr >= Divider)
                     {
-                        if ((count + 1) < SectionDividers.Length)
+                        if ((dividerIndex + 1) < SectionDividers.Length)
                         {
-                            count++;
-                            Divider = SectionDividers[count];
+                            dividerIndex++;
+                            Divider = SectionDividers[dividerIndex];
                             DF_CNT++;
                         }
                         else
                         {
-                            eOut = true;
+                            pastLastDivider = true;
                         }
                     }
                     #endregion
-                    tmpY++;
+                    rowCount++;
 
                     if (Template == "Iconic" || Template == "Multi")
-                        tmpY++;
+                        rowCount++;
 
                     #region Подсчет входов
-                    int tmpIO = 0;
+                    int loopsInLine = 0;
                     for (byte IO = 0; IO < PP.IONames.Length; IO++)
                     {
                         // A loop line counts toward the height only when its name is not the
@@ -96,33 +96,33 @@ namespace VisualEditor
                             {
                                 // In the Iconic and Multi templates four loops fit on one line, so
                                 // a new line is added before the 5th, 9th and later loops. The
-                                // first line is already counted by the tmpY++ above for each
+                                // first line is already counted by the rowCount++ above for each
                                 // device. In the other templates every loop takes its own line.
-                                if (tmpIO == 4)
+                                if (loopsInLine == 4)
                                 {
-                                    tmpY++;
-                                    tmpIO = 0;
+                                    rowCount++;
+                                    loopsInLine = 0;
                                 }
                             }
                             else
                             {
-                                tmpY++;
+                                rowCount++;
                             }
 
-                            tmpIO++;
+                            loopsInLine++;
                         }
                     }
                     #endregion
                 }
 
                 #region Подсчет высоты разделителя расчета
-                if (tmpY > HeightW)
+                if (rowCount > maxRows)
                 {
-                    HeightW = tmpY;
+                    maxRows = rowCount;
                 }
                 #endregion
 
-                if (eOut)
+                if (pastLastDivider)
                 {
                     DF_CNT++;
                 }
@@ -136,28 +136,28 @@ namespace VisualEditor
             // the extra rows from the dividers. For example, 10 sections and 2 breaks give 1920 /
             // 16 = 120. When the divider control is above 1, this count is replaced by sections
             // times that value, and DF_CNT is ignored. There is no guard against a zero divisor.
-            h = MaxRes / (CSPults.Count + 4 + DF_CNT);
+            SectionWidth = MaxRes / (CSPults.Count + 4 + DF_CNT);
 
             if (CrazyDeviderUpDown.Value > 1)
             {
-                h = MaxRes / (CSPults.Count * (int)CrazyDeviderUpDown.Value + 4);
+                SectionWidth = MaxRes / (CSPults.Count * (int)CrazyDeviderUpDown.Value + 4);
             }
             #endregion
 
             #region Выставление масштаба в соответствии с количесвтом входов
             MaxRes = 1080;
             // The vertical step fits the tallest section, plus 10 lines of margin, into 1080. For
-            // example, HeightW = 26 gives k = 1080 / 36 = 30. This is integer division, so the
-            // result rounds down.
-            k = MaxRes / ((int)HeightW + 10);
+            // example, maxRows = 26 gives SectionHeight = 1080 / 36 = 30. This is integer division,
+            // so the result rounds down.
+            SectionHeight = MaxRes / (maxRows + 10);
             #endregion
             #endregion
             #endregion
 
-            // GS is the running position for the layout, and it starts two steps in. Each NewPult
-            // call returns the position for the next section.
-            GS = (double)(h * 2);
-            sender.ReportProgress(5);
+            // leftpoint is the running position for the layout, and it starts two steps in. Each
+            // NewPult call returns the position for the next section.
+            leftpoint = SectionWidth * 2;
+            worker.ReportProgress(5);
 
             foreach (SectionPult PULT in CSPults)
             {
@@ -238,13 +238,13 @@ namespace VisualEditor
                 Prop.SetDevType(Cord_DINF, "DINF");
                 Prop.SetID(Cord_DINF, PULT.Name);
                 
-                GS = NewPult(GS, Cord_DINF, GD, IO, k, h, Template);
+                leftpoint = NewPult(leftpoint, Cord_DINF, GD, IO, SectionHeight, SectionWidth, Template);
 
                 SortElementsPanel();
 
                 // The progress step is 80 / section count in integer division, so with more than
                 // 80 sections it is 0.
-                sender.ReportProgress(80 / CSPults.Count);
+                worker.ReportProgress(80 / CSPults.Count);
             }
 
 
@@ -265,7 +265,7 @@ namespace VisualEditor
             // outline with the id IINP_X3, a rectangle with the id DINF_X0 and a legend text. The
             // string stops inside an open tspan, with the text, g and svg elements still unclosed,
             // so it is not a complete document until the caller closes them.
-            String SVGCode = 
+            return
                     "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"no\"?>" +
                      "<!-- Created by M7toVisual Converter -->" +
                      "<svg   xmlns:dc=\"http://purl.org/dc/elements/1.1/\"   xmlns:cc=\"http://creativecommons.org/ns#\"   xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\"   xmlns:svg=\"http://www.w3.org/2000/svg\"   xmlns=\"http://www.w3.org/2000/svg\"   xmlns:xlink=\"http://www.w3.org/1999/xlink\"   xmlns:sodipodi=\"http://sodipodi.sourceforge.net/DTD/sodipodi-0.dtd\"   xmlns:inkscape=\"http://www.inkscape.org/namespaces/inkscape\"   width=\"2525\"   height=\"1600\"   id=\"svg5458\"   version=\"1.1\"   inkscape:version=\"0.48.2 r9819\"   sodipodi:docname=\"Типовой этаж\">\n" +
@@ -287,8 +287,6 @@ namespace VisualEditor
                      "id=\"DINF_X0\" />" +
                      "<text       xml:space=\"preserve\"       style=\"font-size:10px;font-style:normal;font-variant:normal;font-weight:normal;font-stretch:normal;text-indent:0;text-align:start;text-decoration:none;line-height:125%;letter-spacing:0px;word-spacing:0px;text-transform:none;direction:ltr;block-progression:tb;writing-mode:lr-tb;text-anchor:start;baseline-shift:baseline;color:#000000;fill:#ff0000;fill-opacity:1;fill-rule:nonzero;stroke:none;stroke-width:1px;marker:none;visibility:visible;display:inline;overflow:visible;enable-background:accumulate;font-family:Segoe UI;-inkscape-font-specification:Segoe UI\"       x=\"1564.6429\"       y=\"-162.28067\"       id=\"legend\"       sodipodi:linespacing=\"125%\"> "+
                      "<tspan         sodipodi:role=\"line\"         id=\"tspan6612\"         x=\"1564.6429\"         y=\"-162.28067\"> ";
-            
-            return SVGCode;
         }
 
         #region Коррекция считывания
