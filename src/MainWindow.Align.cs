@@ -41,11 +41,11 @@ namespace VisualEditor
             // is shifted toward the edges that FindAlignmentTarget returns.
             if (selectedTool != null && selectedTool.Selection.Count >= 1)
             {
-                FrameworkElement blurElement = null;
+                FrameworkElement target = null;
                 // In these handlers index 0 is read as the top edge, index 1 as the left edge and
                 // index 2 as the right edge of the target. The element returned through
-                // blurElement is skipped below, so it stays where it is.
-                double[] coordinatesFE = FindAlignmentTarget(out blurElement);
+                // target is skipped below, so it stays where it is.
+                double[] coordinatesFE = FindAlignmentTarget(out target);
 
                 // The list is a separate copy of the selection, so the history entry does not hold
                 // the live selection collection itself.
@@ -60,7 +60,7 @@ namespace VisualEditor
                 {
                     // The target element is left out here, so it keeps its place while the others
                     // line up against it.
-                    if (item != blurElement)
+                    if (item != target)
                     {
 
                         // These element types are placed by Canvas.Left alone. The right edge is
@@ -202,8 +202,8 @@ namespace VisualEditor
             // and since its Left already equals the edge, it does not move.
             if (selectedTool != null && selectedTool.Selection.Count >= 1)
             {
-                FrameworkElement blurElement = null;
-                double[] coordinatesFE = FindAlignmentTarget(out blurElement);
+                FrameworkElement target = null;
+                double[] coordinatesFE = FindAlignmentTarget(out target);
 
                 List<FrameworkElement> FEQueue = new List<FrameworkElement>();
                 foreach (var item in selectedTool.Selection)
@@ -332,8 +332,8 @@ namespace VisualEditor
             // of the target's span.
             if (selectedTool != null && selectedTool.Selection.Count >= 1)
             {
-                FrameworkElement blurElement = null;
-                double[] coordinatesFE = FindAlignmentTarget(out blurElement);
+                FrameworkElement target = null;
+                double[] coordinatesFE = FindAlignmentTarget(out target);
                 // The midpoint lies halfway between index 1 and index 2. For example, with 100 and
                 // 300 the midpoint is 200.
                 double midPoint = coordinatesFE[1] + ((coordinatesFE[2] - coordinatesFE[1]) / 2);
@@ -481,8 +481,8 @@ namespace VisualEditor
             // included.
             if (selectedTool != null && selectedTool.Selection.Count >= 1)
             {
-                FrameworkElement blurElement = null;
-                double[] coordinatesFE = FindAlignmentTarget(out blurElement);
+                FrameworkElement target = null;
+                double[] coordinatesFE = FindAlignmentTarget(out target);
 
                 List<FrameworkElement> FEQueue = new List<FrameworkElement>();
                 foreach (var item in selectedTool.Selection)
@@ -608,8 +608,8 @@ namespace VisualEditor
             // target ends.
             if (selectedTool != null && selectedTool.Selection.Count >= 1)
             {
-                FrameworkElement blurElement = null;
-                double[] coordinatesFE = FindAlignmentTarget(out blurElement);
+                FrameworkElement target = null;
+                double[] coordinatesFE = FindAlignmentTarget(out target);
 
                 List<FrameworkElement> FEQueue = new List<FrameworkElement>();
                 foreach (var item in selectedTool.Selection)
@@ -621,7 +621,7 @@ namespace VisualEditor
                 {
                     // The target is skipped. Without this check it would jump to start at its own
                     // right edge.
-                    if (item != blurElement)
+                    if (item != target)
                     {
 
                         if (item is Control || item is GroupBorder || item is ImageBorder || item is ButtonLinkBorder || item is System.Windows.Shapes.Ellipse || item is System.Windows.Shapes.Rectangle)
@@ -742,8 +742,8 @@ namespace VisualEditor
             // target's top edge, index 0.
             if (selectedTool != null && selectedTool.Selection.Count >= 1)
             {
-                FrameworkElement blurElement = null;
-                double[] coordinatesFE = FindAlignmentTarget(out blurElement);
+                FrameworkElement target = null;
+                double[] coordinatesFE = FindAlignmentTarget(out target);
 
                 List<FrameworkElement> FEQueue = new List<FrameworkElement>();
                 foreach (var item in selectedTool.Selection)
@@ -756,7 +756,7 @@ namespace VisualEditor
                 {
                     // The target is skipped, so it stays where it is while the others stack above
                     // it.
-                    if (item != blurElement)
+                    if (item != target)
                     {
 
                         if (item is Control || item is GroupBorder || item is ImageBorder || item is ButtonLinkBorder || item is System.Windows.Shapes.Ellipse || item is System.Windows.Shapes.Rectangle)
@@ -879,8 +879,8 @@ namespace VisualEditor
             // index 0.
             if (selectedTool != null && selectedTool.Selection.Count >= 1)
             {
-                FrameworkElement blurElement = null;
-                double[] coordinatesFE = FindAlignmentTarget(out blurElement);
+                FrameworkElement target = null;
+                double[] coordinatesFE = FindAlignmentTarget(out target);
 
                 List<FrameworkElement> FEQueue = new List<FrameworkElement>();
                 foreach (var item in selectedTool.Selection)

@@ -29,13 +29,13 @@ namespace VisualEditor
             {
                 // Output list for this pult. Merged and untouched devices are appended in their
                 // original order.
-                System.Collections.ArrayList d = new ArrayList();
+                System.Collections.ArrayList mergedDevices = new ArrayList();
                 // Indexes of devices already folded into an earlier entry. They are skipped as k
                 // advances so a duplicate is not emitted a second time.
                 System.Collections.ArrayList IndexsLoop = new ArrayList();
                 for (int k = 0; k < ((SectionPult)CSPults[i]).Devices.Count; k++)
                 {
-                    bool f = false;
+                    bool hasDuplicates = false;
                     // k moves past every index already folded in, whatever order they were added in.
                     while (IndexsLoop.Contains(k)) k++;
                     // The skip above can push k past the end, so the loop stops here before
@@ -53,12 +53,12 @@ namespace VisualEditor
                             // on how Device defines equality.
                             IndexsLoop.Add(((SectionPult)CSPults[i]).Devices.IndexOf(mdevice));
                             dublIn.Add(mdevice);
-                            f = true;
+                            hasDuplicates = true;
                         }
                     }
                     // With no duplicates the original object is reused as is. Otherwise a new
                     // Device is built that keeps the first entry's Addr and Name.
-                    if (f)
+                    if (hasDuplicates)
                     {
                         Device device = new Device();
                         device.Addr = ((Device)((SectionPult)CSPults[i]).Devices[k]).Addr;
@@ -87,16 +87,16 @@ namespace VisualEditor
                             device.IONames[lengthArr] = De.IONames[3];
                             lengthArr++;
                         }
-                        d.Add(device);
+                        mergedDevices.Add(device);
                     }
-                    else d.Add((Device)((SectionPult)CSPults[i]).Devices[k]);
+                    else mergedDevices.Add((Device)((SectionPult)CSPults[i]).Devices[k]);
                 }
                 // Only Name, Addr and Devices are carried into the new pult. Any other field of
                 // SectionPult starts at its default.
                 SectionPult Pult = new SectionPult();
                 Pult.Name = ((SectionPult)CSPults[i]).Name;
                 Pult.Addr = ((SectionPult)CSPults[i]).Addr;
-                Pult.Devices = d;
+                Pult.Devices = mergedDevices;
                 //Заменяем старую запись на новую, без дубликатов входов-выходов 
                 CSPults[i] = Pult;
             }
@@ -137,23 +137,22 @@ namespace VisualEditor
             ImportProgressBarLabel.Text = ImportProgressBar.Value.ToString() + "%";
             // ShowDialog lets the bar repaint; Progress closes itself once rendered, so no report
             // waits on the user.
-            Progress Prog = new Progress();
-            Prog.ShowDialog();
+            new Progress().ShowDialog();
         }
 
         /// <summary>
         /// Установка цветового стиля всплывающего окна при выборе текста графическим примитивом
         /// </summary>
-        private void setColorPopupBrush(Brush brush, Brush brush2)
+        private void setColorPopupBrush(Brush brush, Brush borderBrush)
         {
             // Setting SelectedColor below can raise the gallery change handlers. The flag lets
             // them ignore these programmatic updates and not write back to the tool.
             updatePopup = false;
-            // A null brush shows violet in both galleries. brush2 is cast only when brush is a
+            // A null brush shows violet in both galleries. borderBrush is cast only when brush is a
             // SolidColorBrush, so it must be a SolidColorBrush then or the Color read fails.
             if (brush == null)
             { colorGalleryStandard.SelectedColor = Colors.Violet; colorGalleryBorder.SelectedColor = Colors.Violet; }
-            else if (brush is SolidColorBrush) { colorGalleryStandard.SelectedColor = (brush as SolidColorBrush).Color; colorGalleryBorder.SelectedColor = (brush2 as SolidColorBrush).Color; }
+            else if (brush is SolidColorBrush) { colorGalleryStandard.SelectedColor = (brush as SolidColorBrush).Color; colorGalleryBorder.SelectedColor = (borderBrush as SolidColorBrush).Color; }
             // A non-solid brush leaves the galleries unchanged but is still applied to the sample
             // text.
             TextSample.Foreground = brush;
@@ -280,11 +279,11 @@ namespace VisualEditor
             {
                 // The text box is updated from the slider here. setFontPopup sets the text box but
                 // not the slider.
-                double Height = FontSlider.Value;
-                TextSample.FontSize = Height;
+                double fontSize = FontSlider.Value;
+                TextSample.FontSize = fontSize;
                 if (selectedTool != null)
-                    selectedTool.fontSize = Height;
-                FontSizeTB.Text = Height.ToString();
+                    selectedTool.fontSize = fontSize;
+                FontSizeTB.Text = fontSize.ToString();
             }
         }
 
@@ -376,7 +375,7 @@ namespace VisualEditor
                 List<FrameworkElement> UidQueue = new List<FrameworkElement>();
                 UidQueue.Add(frameworkElement);
                 // The history entry is recorded before the ZIndex changes, so it holds the element
-                // in its pre-change state as far as the history code uses it.
+                // in its pre-change state.
                 HistoryItem item = new HistoryItem(); item.FrameworkElementQueue = UidQueue; item.Remove = false; item.Action = "На самый верх";
                 SelectedTool_AddHistoryAction(item);
                 // MaxZorder is raised before use, so the element always lands strictly above every
@@ -471,7 +470,7 @@ namespace VisualEditor
                 // The group takes the highest ZIndex among its members, never below 0.
                 int Zindex = 0;
                 GroupBorder frameworkElement = new GroupBorder();
-                Canvas canvas = new Canvas();
+                Canvas groupCanvas = new Canvas();
                 frameworkElement.Style = DrawTool.CalculateBorderStyle(Brushes.Transparent);
                 // The history holds the members as they stand on the page, before they move into
                 // the group's coordinates.
@@ -481,7 +480,7 @@ namespace VisualEditor
                     FrameworkElement fe = selectedTool.Selection[i];
                     // The child is detached from the main canvas before it is added to the group
                     // canvas, since an element can have only one visual parent.
-                    this.canvas.Children.Remove(fe);
+                    canvas.Children.Remove(fe);
                     if (Canvas.GetZIndex(fe) > Zindex)
                     {
                         Zindex = Canvas.GetZIndex(fe);
@@ -504,13 +503,13 @@ namespace VisualEditor
                     {
                         // Path bounds come from its segment points, taken as absolute canvas
                         // coordinates.
-                        Point[] builder = (fe as Path).GetSegment().Points.ToArray();
-                        for (int j = 0; j < builder.Length; j++)
+                        Point[] points = (fe as Path).GetSegment().Points.ToArray();
+                        for (int j = 0; j < points.Length; j++)
                         {
-                            if (builder[j].Y < top) top = builder[j].Y;
-                            if (builder[j].X < left) left = builder[j].X;
-                            if (builder[j].X > right) right = builder[j].X;
-                            if (builder[j].Y > bottom) bottom = builder[j].Y;
+                            if (points[j].Y < top) top = points[j].Y;
+                            if (points[j].X < left) left = points[j].X;
+                            if (points[j].X > right) right = points[j].X;
+                            if (points[j].Y > bottom) bottom = points[j].Y;
                         }
                     }
                     else if(fe is Polyline)
@@ -523,7 +522,7 @@ namespace VisualEditor
                             if (point.Y > bottom) bottom = point.Y;
                         }
                     }
-                    canvas.Children.Add(fe);
+                    groupCanvas.Children.Add(fe);
                 }
                 frameworkElement.SetValue(Canvas.TopProperty, top);
                 frameworkElement.SetValue(Canvas.LeftProperty, left);
@@ -532,7 +531,7 @@ namespace VisualEditor
                 Panel.SetZIndex(frameworkElement, Zindex);
                 // Second pass: once the bounds are known, every child is moved into the group's
                 // local coordinates by subtracting left and top.
-                foreach (FrameworkElement fe in canvas.Children)
+                foreach (FrameworkElement fe in groupCanvas.Children)
                 {
                     // The shape tag is reset for every member.
                     fe.Tag = ShapeTag.None;
@@ -544,19 +543,19 @@ namespace VisualEditor
                     else if (fe is Path)
                     {
                         Path path = fe as Path;
-                        Point[] builder = path.GetSegment().Points.ToArray();
-                        for (int j = 0; j < builder.Length; j++)
+                        Point[] points = path.GetSegment().Points.ToArray();
+                        for (int j = 0; j < points.Length; j++)
                         {
-                            builder[j].X = builder[j].X - left;
-                            builder[j].Y = builder[j].Y - top;
+                            points[j].X = points[j].X - left;
+                            points[j].Y = points[j].Y - top;
                         }
                         // The Path is rebuilt as a single closed polyline figure starting at the
                         // first point. Any other figure or segment structure is replaced.
                         PolyLineSegment segment = new PolyLineSegment();
-                        segment.Points = new PointCollection(builder);
+                        segment.Points = new PointCollection(points);
                         PathFigure figure = new PathFigure();
                         figure.IsClosed = true;
-                        figure.StartPoint = builder[0];
+                        figure.StartPoint = points[0];
                         figure.Segments.Add(segment);
                         PathGeometry geometry = new PathGeometry();
                         geometry.Figures.Add(figure);
@@ -565,30 +564,29 @@ namespace VisualEditor
                     else if (fe is Polyline)
                     {
                         Polyline polyline = fe as Polyline;
-                        Point[] builder = polyline.Points.ToArray();
+                        Point[] points = polyline.Points.ToArray();
                         // The polyline points are cleared and added again shifted, so the existing
                         // PointCollection stays the same object.
                         polyline.Points.Clear();
-                        for (int j = 0; j < builder.Length; j++)
+                        for (int j = 0; j < points.Length; j++)
                         {
-                            builder[j].X = builder[j].X - left;
-                            builder[j].Y = builder[j].Y - top;
-                            polyline.Points.Add(builder[j]);
+                            points[j].X = points[j].X - left;
+                            points[j].Y = points[j].Y - top;
+                            polyline.Points.Add(points[j]);
                         }
                     }
                 }
                 // A disabled inner canvas stops its children from taking input, so the group acts
                 // as one unit.
-                canvas.IsEnabled = false;
-                frameworkElement.Child = canvas;
+                groupCanvas.IsEnabled = false;
+                frameworkElement.Child = groupCanvas;
                 // The Uid is made unique with the tool's counter, which is advanced right after.
                 frameworkElement.Uid = "Group" + selectedTool.UidCounter;
                 selectedTool.UidCounter++;
                 frameworkElement.Tag = ShapeTag.None;
-                this.canvas.Children.Add(frameworkElement);
-                // The group goes first in the history queue and its members follow. Undo
-                // presumably reads it in that order, and IsGroup 1 marks a grouping.
-                UidQueue.Insert(0, (FrameworkElement)frameworkElement);
+                canvas.Children.Add(frameworkElement);
+                // The group goes first in the history queue and its members follow; IsGroup 1 marks a grouping.
+                UidQueue.Insert(0, frameworkElement);
                 HistoryItem item = new HistoryItem();item.FrameworkElementQueue = UidQueue;item.Remove = false;item.IsGroup = 1;item.Action = "Собрана группа";
                 SelectedTool_AddHistoryAction(item);
                 selectedTool.selectShape(frameworkElement, true);
@@ -616,8 +614,7 @@ namespace VisualEditor
                 else if (selectedTool.Selection.Count > 1)
                 {
                     // The selection is enumerated while Ungroup adds to and removes from the main
-                    // canvas. This assumes Selection is a separate collection that those calls do
-                    // not change.
+                    // canvas. Selection is the tool's own list, which those calls do not change.
                     foreach (FrameworkElement groupBoder in selectedTool.Selection)
                     {
                         if (groupBoder is GroupBorder)
@@ -663,21 +660,21 @@ namespace VisualEditor
                 if (group.Children[0] is Path)
                 {
                     Path path = group.Children[0] as Path;
-                    Point[] builder = path.GetSegment().Points.ToArray();
+                    Point[] points = path.GetSegment().Points.ToArray();
                     // The path is detached before it is added to the main canvas.
                     group.Children.Remove(path);
-                    for (int j = 0; j < builder.Length; j++)
+                    for (int j = 0; j < points.Length; j++)
                     {
                         // This reverses the grouping shift by adding the group's left and top
                         // back.
-                        builder[j].X = builder[j].X + left;
-                        builder[j].Y = builder[j].Y + top;
+                        points[j].X = points[j].X + left;
+                        points[j].Y = points[j].Y + top;
                     }
                     PolyLineSegment segment = new PolyLineSegment();
-                    segment.Points = new PointCollection(builder);
+                    segment.Points = new PointCollection(points);
                     PathFigure figure = new PathFigure();
                     figure.IsClosed = true;
-                    figure.StartPoint = builder[0];
+                    figure.StartPoint = points[0];
                     figure.Segments.Add(segment);
                     PathGeometry geometry = new PathGeometry();
                     geometry.Figures.Add(figure);
@@ -689,13 +686,13 @@ namespace VisualEditor
                 else if (group.Children[0] is Polyline)
                 {
                     Polyline polyline = group.Children[0] as Polyline;
-                    Point[] builder = polyline.Points.ToArray();
+                    Point[] points = polyline.Points.ToArray();
                     polyline.Points.Clear();
-                    for (int j = 0; j < builder.Length; j++)
+                    for (int j = 0; j < points.Length; j++)
                     {
-                        builder[j].X = builder[j].X + left;
-                        builder[j].Y = builder[j].Y + top;
-                        polyline.Points.Add(builder[j]);
+                        points[j].X = points[j].X + left;
+                        points[j].Y = points[j].Y + top;
+                        polyline.Points.Add(points[j]);
                     }
                     Panel.SetZIndex(polyline, Canvas.GetZIndex(polyline) + diff);
                     group.Children.Remove(polyline);
