@@ -330,13 +330,13 @@ namespace VisualEditor
             List<Distribution> list = new List<Distribution>();
             foreach (FrameworkElement selected in selectedTool.Selection)
             {
-                Distribution system = new Distribution();
-                system.FE = selected;
+                Distribution distribution = new Distribution();
+                distribution.FE = selected;
                 if (selected is Control || selected is GroupBorder || selected is ImageBorder || selected is ButtonLinkBorder || selected is System.Windows.Shapes.Ellipse || selected is System.Windows.Shapes.Rectangle)
                 {
                     // A box-like element is ranked by its horizontal centre, which is Left + Width
                     // / 2.
-                    system.midValue = (double)selected.GetValue(Canvas.LeftProperty) + selected.Width / 2;
+                    distribution.midValue = (double)selected.GetValue(Canvas.LeftProperty) + selected.Width / 2;
                 }
                 else if (selected is Path)
                 {
@@ -351,12 +351,11 @@ namespace VisualEditor
                         if (init[i].X < minX) minX = init[i].X;
                         if (init[i].X > maxX) maxX = init[i].X;
                     }
-                    system.midValue = minX + (maxX - minX) / 2;
+                    distribution.midValue = minX + (maxX - minX) / 2;
                 }
                 else if (selected is Polyline)
                 {
                     Polyline line = selected as Polyline;
-                    Point[] init = line.Points.ToArray();
                     double minX = border.Width;
                     double maxX = 0;
                     foreach (var point in line.Points)
@@ -364,15 +363,15 @@ namespace VisualEditor
                         if (point.X < minX) minX = point.X;
                         if (point.X > maxX) maxX = point.X;
                     }
-                    system.midValue = minX + (maxX - minX) / 2;
+                    distribution.midValue = minX + (maxX - minX) / 2;
                 }
-                list.Add(system);
+                list.Add(distribution);
             }
             // Sorting by centre keeps the elements in their current left-to-right order, so only
             // the spacing between them changes.
             list.Sort((d1, d2) => { return d1.midValue.CompareTo(d2.midValue); });
-            var first = (list[0] as Distribution).midValue;
-            var last = (list[list.Count - 1] as Distribution).midValue;
+            var first = list[0].midValue;
+            var last = list[list.Count - 1].midValue;
             var count = selectedTool.Selection.Count;
             // offset is the equal step between centres. For example, first 100, last 400 and four
             // elements give a step of 100, so the centres become 100, 200, 300 and 400.
@@ -410,11 +409,11 @@ namespace VisualEditor
             List<Distribution> list = new List<Distribution>();
             foreach (FrameworkElement selected in selectedTool.Selection)
             {
-                Distribution system = new Distribution();
-                system.FE = selected;
+                Distribution distribution = new Distribution();
+                distribution.FE = selected;
                 if (selected is Control || selected is GroupBorder || selected is ImageBorder || selected is ButtonLinkBorder || selected is System.Windows.Shapes.Ellipse || selected is System.Windows.Shapes.Rectangle)
                 {
-                    system.midValue = (double)selected.GetValue(Canvas.TopProperty) + selected.Height / 2;
+                    distribution.midValue = (double)selected.GetValue(Canvas.TopProperty) + selected.Height / 2;
                 }
                 else if (selected is Path)
                 {
@@ -427,12 +426,11 @@ namespace VisualEditor
                         if (init[i].Y < minY) minY = init[i].Y;
                         if (init[i].Y > maxY) maxY = init[i].Y;
                     }
-                    system.midValue = minY + (maxY - minY) / 2;
+                    distribution.midValue = minY + (maxY - minY) / 2;
                 }
                 else if (selected is Polyline)
                 {
                     Polyline line = selected as Polyline;
-                    Point[] init = line.Points.ToArray();
                     double minY = border.Height;
                     double maxY = 0;
                     foreach (var point in line.Points)
@@ -440,14 +438,14 @@ namespace VisualEditor
                         if (point.Y < minY) minY = point.Y;
                         if (point.Y > maxY) maxY = point.Y;
                     }
-                    system.midValue = minY + (maxY - minY) / 2;
+                    distribution.midValue = minY + (maxY - minY) / 2;
                 }
-                list.Add(system);
+                list.Add(distribution);
             }
             // Sorting by vertical centre keeps the top-to-bottom order.
             list.Sort((d1, d2) => { return d1.midValue.CompareTo(d2.midValue); });
-            var first = (list[0] as Distribution).midValue;
-            var last = (list[list.Count - 1] as Distribution).midValue;
+            var first = list[0].midValue;
+            var last = list[list.Count - 1].midValue;
             var count = selectedTool.Selection.Count;
             // The step works as in the horizontal case. For example, centres 50 and 350 with three
             // elements give a step of 150, so the middle element is centred at 200.
@@ -529,7 +527,6 @@ namespace VisualEditor
             else if (target is Polyline)
             {
                 Polyline line = target as Polyline;
-                Point[] init = line.Points.ToArray();
                 foreach (var point in line.Points)
                 {
                     if (point.Y < minTop) minTop = point.Y;
@@ -593,11 +590,11 @@ namespace VisualEditor
         private void SaveToSettings(string filename, string crushed)
         {
             // settings.xml lives next to the executable and is fully rewritten on every save.
-            string currpath = AppDomain.CurrentDomain.BaseDirectory + "settings.xml";
+            string settingsPath = AppDomain.CurrentDomain.BaseDirectory + "settings.xml";
             System.Collections.ArrayList list = new System.Collections.ArrayList();
-            if (File.Exists(currpath))
+            if (File.Exists(settingsPath))
             {
-                XmlDocument doc = GetXmlFromFile(currpath, true);
+                XmlDocument doc = GetXmlFromFile(settingsPath, true);
                 if (doc != null)
                 {
                     // Every existing File child must have a Path attribute, because it is read
@@ -608,7 +605,7 @@ namespace VisualEditor
                     }
                 }
             }
-            using (XmlWriter writer = XmlWriter.Create(currpath))
+            using (XmlWriter writer = XmlWriter.Create(settingsPath))
             {
                 writer.WriteStartElement("Settings");
                 writer.WriteAttributeString("Crushed", crushed);
@@ -692,8 +689,8 @@ namespace VisualEditor
             writer.WriteAttributeString("Type", "Group");
             writer.WriteAttributeString("UID", b.Uid);
             // Z-order is written so stacking can be restored on load.
-            int zop = (int)b.GetValue(Panel.ZIndexProperty);
-            writer.WriteAttributeString("Z", zop.ToString());
+            int zIndex = (int)b.GetValue(Panel.ZIndexProperty);
+            writer.WriteAttributeString("Z", zIndex.ToString());
             writer.WriteStartElement("Coordinates");
             writer.WriteAttributeString("X", Canvas.GetLeft(b).ToString());
             writer.WriteAttributeString("Y", Canvas.GetTop(b).ToString());
@@ -723,8 +720,8 @@ namespace VisualEditor
             if (stylelist != null && stylelist.Count() > 0)
                 writer.WriteAttributeString("Stroke", Math.Round((double)stylelist.First().Value).ToString());
             writer.WriteAttributeString("UID", line.Uid);
-            int zop = (int)line.GetValue(Panel.ZIndexProperty);
-            writer.WriteAttributeString("Z", zop.ToString());
+            int zIndex = (int)line.GetValue(Panel.ZIndexProperty);
+            writer.WriteAttributeString("Z", zIndex.ToString());
             // Only a SolidColorBrush stroke is stored, as Color1. With any other brush, an empty
             // Brush element is written.
             stylelist = line.Style.Setters.OfType<Setter>().Where(ss => ss.Property == Shape.StrokeProperty);

@@ -27,7 +27,7 @@ namespace VisualEditor
         /// Writes a Path as a Shape element of type "Path": style-based stroke and fill, UID, Z,
         /// its points and the System block.
         /// </summary>
-        private void writePathShape(XmlWriter writer, System.Windows.Shapes.Path rect)
+        private void writePathShape(XmlWriter writer, System.Windows.Shapes.Path path)
         {
             writer.WriteStartElement("Shape");
             writer.WriteAttributeString("Type", "Path");
@@ -35,7 +35,7 @@ namespace VisualEditor
             // StrokeThickness is not read here. If the style has no such setter, the Stroke
             // attribute is left out. The value is rounded to a whole number, so 2.6 is written as
             // "3".
-            var StrokeThickness = rect.Style.Setters.OfType<Setter>()
+            var StrokeThickness = path.Style.Setters.OfType<Setter>()
                   .Where(ss => ss.Property == Shape.StrokeThicknessProperty);
             if (StrokeThickness != null && StrokeThickness.Count() > 0)
             {
@@ -43,7 +43,7 @@ namespace VisualEditor
             }
             // The outline colour is written only when the style's Stroke setter holds a
             // SolidColorBrush; any other brush leaves Color1 off the Shape element.
-            var color1 = rect.Style.Setters.OfType<Setter>()
+            var color1 = path.Style.Setters.OfType<Setter>()
                    .Where(ss => ss.Property == Shape.StrokeProperty);
             if (color1 != null && color1.Count() > 0)
             {
@@ -53,14 +53,14 @@ namespace VisualEditor
                     writer.WriteAttributeString("Color1", (c1 as SolidColorBrush).Color.ToString());
                 }
             }
-            writer.WriteAttributeString("UID", rect.Uid);
+            writer.WriteAttributeString("UID", path.Uid);
             // ZIndex is unboxed straight to int, so elements never given a ZIndex are saved with
             // the default 0.
-            var zindex = (int)rect.GetValue(Panel.ZIndexProperty);
+            var zindex = (int)path.GetValue(Panel.ZIndexProperty);
             writer.WriteAttributeString("Z", zindex.ToString());
             // The Fill setter always produces a Brush child once it exists, even when the brush is
             // not solid; in that case the Brush element is written with no Color1.
-            var color2 = rect.Style.Setters.OfType<Setter>()
+            var color2 = path.Style.Setters.OfType<Setter>()
                    .Where(ss => ss.Property == Shape.FillProperty);
             if (color2 != null && color2.Count() > 0)
             {
@@ -75,7 +75,7 @@ namespace VisualEditor
             // A path keeps its geometry as a list of points from GetSegment, so it gets no
             // Coordinates element and no Angle, unlike the other shapes.
             writer.WriteStartElement("Points");
-            foreach (var p in rect.GetSegment().Points)
+            foreach (var p in path.GetSegment().Points)
             {
                 WritePoint(p, writer);
             }
@@ -84,19 +84,19 @@ namespace VisualEditor
             // ellipses, rectangles and text emit it in the same order, and the loaders read it
             // back per element.
             writer.WriteStartElement("System");
-            var CCAdr = Prop.GetCCAdr(rect);
+            var CCAdr = Prop.GetCCAdr(path);
             writer.WriteAttributeString("CCAdr", CCAdr.ToString());
-            var CSAdr = Prop.GetCSAdr(rect);
+            var CSAdr = Prop.GetCSAdr(path);
             writer.WriteAttributeString("CSAdr", CSAdr.ToString());
-            var PPAdr = Prop.GetPPAdr(rect);
+            var PPAdr = Prop.GetPPAdr(path);
             writer.WriteAttributeString("PPAdr", PPAdr.ToString());
-            var IO = Prop.GetIO(rect);
+            var IO = Prop.GetIO(path);
             writer.WriteAttributeString("IO", IO.ToString());
-            var ID = Prop.GetID(rect);
+            var ID = Prop.GetID(path);
             writer.WriteAttributeString("ID", ID);
-            var DevType = Prop.GetDevType(rect);
+            var DevType = Prop.GetDevType(path);
             writer.WriteAttributeString("DevType", DevType);
-            var CustomNames = Prop.GetCustomNames(rect);
+            var CustomNames = Prop.GetCustomNames(path);
             writer.WriteAttributeString("CustomNames", CustomNames);
             writer.WriteEndElement();  //system
             writer.WriteEndElement();  //shape
@@ -185,17 +185,17 @@ namespace VisualEditor
         /// <summary>
         /// Same layout as the rectangle writer, with type "Ellipse".
         /// </summary>
-        private void writeCircleShape(XmlWriter writer, Ellipse rect)
+        private void writeCircleShape(XmlWriter writer, Ellipse ellipse)
         {
             writer.WriteStartElement("Shape");
             writer.WriteAttributeString("Type", "Ellipse");
-            var StrokeThickness = rect.Style.Setters.OfType<Setter>()
+            var StrokeThickness = ellipse.Style.Setters.OfType<Setter>()
                    .Where(ss => ss.Property == Shape.StrokeThicknessProperty);
             if (StrokeThickness != null && StrokeThickness.Count() > 0)
             {
                 writer.WriteAttributeString("Stroke", Math.Round((double)StrokeThickness.First().Value).ToString());
             }
-            var color1 = rect.Style.Setters.OfType<Setter>()
+            var color1 = ellipse.Style.Setters.OfType<Setter>()
                    .Where(ss => ss.Property == Shape.StrokeProperty);
             if (color1 != null && color1.Count() > 0)
             {
@@ -205,10 +205,10 @@ namespace VisualEditor
                     writer.WriteAttributeString("Color1", (c1 as SolidColorBrush).Color.ToString());
                 }
             }
-            writer.WriteAttributeString("UID", rect.Uid);
-            var zindex = (int)rect.GetValue(Panel.ZIndexProperty);
+            writer.WriteAttributeString("UID", ellipse.Uid);
+            var zindex = (int)ellipse.GetValue(Panel.ZIndexProperty);
             writer.WriteAttributeString("Z", zindex.ToString());
-            var color2 = rect.Style.Setters.OfType<Setter>()
+            var color2 = ellipse.Style.Setters.OfType<Setter>()
                    .Where(ss => ss.Property == Shape.FillProperty);
             if (color2 != null && color2.Count() > 0)
             {
@@ -221,12 +221,12 @@ namespace VisualEditor
                 writer.WriteEndElement();  //brush
             }
             writer.WriteStartElement("Coordinates");
-            writer.WriteAttributeString("X", Canvas.GetLeft(rect).ToString());
-            writer.WriteAttributeString("Y", Canvas.GetTop(rect).ToString());
-            writer.WriteAttributeString("Width", rect.Width.ToString());
-            writer.WriteAttributeString("Height", rect.Height.ToString());
+            writer.WriteAttributeString("X", Canvas.GetLeft(ellipse).ToString());
+            writer.WriteAttributeString("Y", Canvas.GetTop(ellipse).ToString());
+            writer.WriteAttributeString("Width", ellipse.Width.ToString());
+            writer.WriteAttributeString("Height", ellipse.Height.ToString());
             var angle = 0.0;
-            var transformGroup = rect.RenderTransform as TransformGroup;
+            var transformGroup = ellipse.RenderTransform as TransformGroup;
             if (transformGroup != null)
             {
                 foreach (var v in transformGroup.Children)
@@ -240,19 +240,19 @@ namespace VisualEditor
             writer.WriteAttributeString("Angle", angle.ToString());
             writer.WriteEndElement();  //coordinates
             writer.WriteStartElement("System");
-            var CCAdr = Prop.GetCCAdr(rect);
+            var CCAdr = Prop.GetCCAdr(ellipse);
             writer.WriteAttributeString("CCAdr", CCAdr.ToString());
-            var CSAdr = Prop.GetCSAdr(rect);
+            var CSAdr = Prop.GetCSAdr(ellipse);
             writer.WriteAttributeString("CSAdr", CSAdr.ToString());
-            var PPAdr = Prop.GetPPAdr(rect);
+            var PPAdr = Prop.GetPPAdr(ellipse);
             writer.WriteAttributeString("PPAdr", PPAdr.ToString());
-            var IO = Prop.GetIO(rect);
+            var IO = Prop.GetIO(ellipse);
             writer.WriteAttributeString("IO", IO.ToString());
-            var ID = Prop.GetID(rect);
+            var ID = Prop.GetID(ellipse);
             writer.WriteAttributeString("ID", ID);
-            var DevType = Prop.GetDevType(rect);
+            var DevType = Prop.GetDevType(ellipse);
             writer.WriteAttributeString("DevType", DevType);
-            var CustomNames = Prop.GetCustomNames(rect);
+            var CustomNames = Prop.GetCustomNames(ellipse);
             writer.WriteAttributeString("CustomNames", CustomNames);
             writer.WriteEndElement();  //system
             writer.WriteEndElement();  //shape
@@ -262,24 +262,24 @@ namespace VisualEditor
         /// Writes a Label as a Shape element of type "Text", with font and alignment attributes
         /// taken from the Label itself and colour taken from its style's Foreground setter.
         /// </summary>
-        private void writeTextShape(XmlWriter writer, Label rect)
+        private void writeTextShape(XmlWriter writer, Label label)
         {
             writer.WriteStartElement("Shape");
             writer.WriteAttributeString("Type", "Text");
-            writer.WriteAttributeString("FontFamily", rect.FontFamily.ToString());
-            writer.WriteAttributeString("FontSize", rect.FontSize.ToString());
-            writer.WriteAttributeString("FontWeight", rect.FontWeight.ToString());
-            writer.WriteAttributeString("FontStyle", rect.FontStyle.ToString());
-            writer.WriteAttributeString("HorizontalContentAlignment", rect.HorizontalContentAlignment.ToString());
-            writer.WriteAttributeString("VerticalContentAlignment", rect.VerticalContentAlignment.ToString());
+            writer.WriteAttributeString("FontFamily", label.FontFamily.ToString());
+            writer.WriteAttributeString("FontSize", label.FontSize.ToString());
+            writer.WriteAttributeString("FontWeight", label.FontWeight.ToString());
+            writer.WriteAttributeString("FontStyle", label.FontStyle.ToString());
+            writer.WriteAttributeString("HorizontalContentAlignment", label.HorizontalContentAlignment.ToString());
+            writer.WriteAttributeString("VerticalContentAlignment", label.VerticalContentAlignment.ToString());
             // The text is taken from a TextBlock held as the Label's content, not from
             // Label.Content directly.
-            var tb = rect.Content as TextBlock;
+            var tb = label.Content as TextBlock;
             writer.WriteAttributeString("Text", tb.Text);
-            writer.WriteAttributeString("UID", rect.Uid);
-            var zindex = (int)rect.GetValue(Panel.ZIndexProperty);
+            writer.WriteAttributeString("UID", label.Uid);
+            var zindex = (int)label.GetValue(Panel.ZIndexProperty);
             writer.WriteAttributeString("Z", zindex.ToString());
-            var color = rect.Style.Setters.OfType<Setter>()
+            var color = label.Style.Setters.OfType<Setter>()
                    .Where(ss => ss.Property == Control.ForegroundProperty);
             if (color != null && color.Count() > 0)
             {
@@ -292,12 +292,12 @@ namespace VisualEditor
                 writer.WriteEndElement();  //brush
             }
             writer.WriteStartElement("Coordinates");
-            writer.WriteAttributeString("X", Canvas.GetLeft(rect).ToString());
-            writer.WriteAttributeString("Y", Canvas.GetTop(rect).ToString());
-            writer.WriteAttributeString("Width", rect.Width.ToString());
-            writer.WriteAttributeString("Height", rect.Height.ToString());
+            writer.WriteAttributeString("X", Canvas.GetLeft(label).ToString());
+            writer.WriteAttributeString("Y", Canvas.GetTop(label).ToString());
+            writer.WriteAttributeString("Width", label.Width.ToString());
+            writer.WriteAttributeString("Height", label.Height.ToString());
             var angle = 0.0;
-            var transformGroup = rect.RenderTransform as TransformGroup;
+            var transformGroup = label.RenderTransform as TransformGroup;
             if (transformGroup != null)
             {
                 foreach (var v in transformGroup.Children)
@@ -311,19 +311,19 @@ namespace VisualEditor
             writer.WriteAttributeString("Angle", angle.ToString());
             writer.WriteEndElement();  //coordinates
             writer.WriteStartElement("System");
-            var CCAdr = Prop.GetCCAdr(rect);
+            var CCAdr = Prop.GetCCAdr(label);
             writer.WriteAttributeString("CCAdr", CCAdr.ToString());
-            var CSAdr = Prop.GetCSAdr(rect);
+            var CSAdr = Prop.GetCSAdr(label);
             writer.WriteAttributeString("CSAdr", CSAdr.ToString());
-            var PPAdr = Prop.GetPPAdr(rect);
+            var PPAdr = Prop.GetPPAdr(label);
             writer.WriteAttributeString("PPAdr", PPAdr.ToString());
-            var IO = Prop.GetIO(rect);
+            var IO = Prop.GetIO(label);
             writer.WriteAttributeString("IO", IO.ToString());
-            var ID = Prop.GetID(rect);
+            var ID = Prop.GetID(label);
             writer.WriteAttributeString("ID", ID);
-            var DevType = Prop.GetDevType(rect);
+            var DevType = Prop.GetDevType(label);
             writer.WriteAttributeString("DevType", DevType);
-            var CustomNames = Prop.GetCustomNames(rect);
+            var CustomNames = Prop.GetCustomNames(label);
             writer.WriteAttributeString("CustomNames", CustomNames);
             writer.WriteEndElement();  //system
             writer.WriteEndElement();  //shape
@@ -334,13 +334,13 @@ namespace VisualEditor
         /// font come from the Button inside the border, while position and size come from the
         /// border.
         /// </summary>
-        private void writeButtonLinkShape(XmlWriter writer, ButtonLinkBorder rect)
+        private void writeButtonLinkShape(XmlWriter writer, ButtonLinkBorder buttonLink)
         {
             writer.WriteStartElement("Shape");
             writer.WriteAttributeString("Type", "ButtonLink");
-            writer.WriteAttributeString("ButtonFilename", Prop.GetButtonFilename(rect));
+            writer.WriteAttributeString("ButtonFilename", Prop.GetButtonFilename(buttonLink));
             // The inner child is cast to Button; Content.ToString() becomes the saved Text.
-            var b = rect.Child as System.Windows.Controls.Button;
+            var b = buttonLink.Child as System.Windows.Controls.Button;
             writer.WriteAttributeString("Text", b.Content.ToString());
             writer.WriteAttributeString("FontFamily", b.FontFamily.ToString());
             writer.WriteAttributeString("FontSize", b.FontSize.ToString());
@@ -348,16 +348,16 @@ namespace VisualEditor
             writer.WriteAttributeString("FontStyle", b.FontStyle.ToString());
             writer.WriteAttributeString("HorizontalContentAlignment", b.HorizontalContentAlignment.ToString());
             writer.WriteAttributeString("VerticalContentAlignment", b.VerticalContentAlignment.ToString());
-            writer.WriteAttributeString("UID", rect.Uid);
-            var zindex = (int)rect.GetValue(Panel.ZIndexProperty);
+            writer.WriteAttributeString("UID", buttonLink.Uid);
+            var zindex = (int)buttonLink.GetValue(Panel.ZIndexProperty);
             writer.WriteAttributeString("Z", zindex.ToString());
             writer.WriteStartElement("Coordinates");
-            writer.WriteAttributeString("X", Canvas.GetLeft(rect).ToString());
-            writer.WriteAttributeString("Y", Canvas.GetTop(rect).ToString());
-            writer.WriteAttributeString("Width", rect.Width.ToString());
-            writer.WriteAttributeString("Height", rect.Height.ToString());
+            writer.WriteAttributeString("X", Canvas.GetLeft(buttonLink).ToString());
+            writer.WriteAttributeString("Y", Canvas.GetTop(buttonLink).ToString());
+            writer.WriteAttributeString("Width", buttonLink.Width.ToString());
+            writer.WriteAttributeString("Height", buttonLink.Height.ToString());
             var angle = 0.0;
-            var transformGroup = rect.RenderTransform as TransformGroup;
+            var transformGroup = buttonLink.RenderTransform as TransformGroup;
             if (transformGroup != null)
             {
                 foreach (var v in transformGroup.Children)
@@ -378,11 +378,11 @@ namespace VisualEditor
         /// is copied into a folder beside that file and only its bare file name is stored, so a
         /// load must resolve it against that folder.
         /// </summary>
-        private void writeImageShape(XmlWriter writer, ImageBorder rect, string filename = null)
+        private void writeImageShape(XmlWriter writer, ImageBorder imageBorder, string filename = null)
         {
             writer.WriteStartElement("Shape");
             writer.WriteAttributeString("Type", "Image");
-            var attrValue = Prop.GetImageFilename(rect);
+            var attrValue = Prop.GetImageFilename(imageBorder);
             if (filename == null)
             {
                 writer.WriteAttributeString("ImageFilename", attrValue);
@@ -408,16 +408,16 @@ namespace VisualEditor
                 }
                 writer.WriteAttributeString("ImageFilename", imagefilename);
             }
-            writer.WriteAttributeString("UID", rect.Uid);
-            var zindex = (int)rect.GetValue(Panel.ZIndexProperty);
+            writer.WriteAttributeString("UID", imageBorder.Uid);
+            var zindex = (int)imageBorder.GetValue(Panel.ZIndexProperty);
             writer.WriteAttributeString("Z", zindex.ToString());
             writer.WriteStartElement("Coordinates");
-            writer.WriteAttributeString("X", Canvas.GetLeft(rect).ToString());
-            writer.WriteAttributeString("Y", Canvas.GetTop(rect).ToString());
-            writer.WriteAttributeString("Width", rect.Width.ToString());
-            writer.WriteAttributeString("Height", rect.Height.ToString());
+            writer.WriteAttributeString("X", Canvas.GetLeft(imageBorder).ToString());
+            writer.WriteAttributeString("Y", Canvas.GetTop(imageBorder).ToString());
+            writer.WriteAttributeString("Width", imageBorder.Width.ToString());
+            writer.WriteAttributeString("Height", imageBorder.Height.ToString());
             var angle = 0.0;
-            var transformGroup = rect.RenderTransform as TransformGroup;
+            var transformGroup = imageBorder.RenderTransform as TransformGroup;
             if (transformGroup != null)
             {
                 foreach (var v in transformGroup.Children)
@@ -438,17 +438,17 @@ namespace VisualEditor
         /// cast to SolidColorBrush, and each child is saved as a String entry with its Name and
         /// UID.
         /// </summary>
-        private void writeStackPanelShape(XmlWriter writer, StackPanel rect)
+        private void writeStackPanelShape(XmlWriter writer, StackPanel panel)
         {
             writer.WriteStartElement("Shape");
             writer.WriteAttributeString("Type", "StackPanel");
-            writer.WriteAttributeString("UID", rect.Uid);
-            var background = rect.Background;
+            writer.WriteAttributeString("UID", panel.Uid);
+            var background = panel.Background;
             writer.WriteAttributeString("Color1", (background as SolidColorBrush).Color.ToString());
             writer.WriteStartElement("Renames");
             // The loop variable is typed Separator, so every child of the panel is cast to
             // Separator as it is enumerated.
-            foreach (System.Windows.Controls.Separator s in rect.Children)
+            foreach (System.Windows.Controls.Separator s in panel.Children)
             {
                 writer.WriteStartElement("String");
                 writer.WriteAttributeString("Name", s.Name);
