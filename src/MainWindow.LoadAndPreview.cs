@@ -52,7 +52,7 @@ namespace VisualEditor
         {
             
             GroupBorder rect = new GroupBorder();
-            Canvas grid = new Canvas();
+            Canvas membersCanvas = new Canvas();
             
             rect.Style = DrawTool.CalculateBorderStyle(Brushes.Transparent);
 
@@ -70,11 +70,11 @@ namespace VisualEditor
             // Members are loaded through the same dispatcher, so groups can nest; filename and
             // needElements pass through unchanged.
             foreach (XmlNode elem in x.ChildNodes[1])
-                MainLoadingElements(elem, grid.Children, filename, needElements);
+                MainLoadingElements(elem, membersCanvas.Children, filename, needElements);
 
-            grid.IsEnabled = false;
+            membersCanvas.IsEnabled = false;
 
-            rect.Child = grid;
+            rect.Child = membersCanvas;
 
             return rect;
         }
@@ -97,8 +97,7 @@ namespace VisualEditor
 
             foreach (XmlNode child in xp.ChildNodes)
             {
-                Point p = GetPoint(child);
-                line.Points.Add(p);
+                line.Points.Add(GetPoint(child));
             }
 
             return line;
@@ -268,67 +267,67 @@ namespace VisualEditor
             Brush brush = GetShapeBrushFromFile(x.ChildNodes[0]);
             XmlNode xcp = x.ChildNodes[2];
 
-            var rect = new Label()
+            var label = new Label()
             {
                 Padding = new Thickness(0),
             };
             
-            rect.FontFamily = new FontFamily(x.Attributes["FontFamily"].Value);
-            rect.FontSize = double.Parse(x.Attributes["FontSize"].Value);
+            label.FontFamily = new FontFamily(x.Attributes["FontFamily"].Value);
+            label.FontSize = double.Parse(x.Attributes["FontSize"].Value);
             TextBlock tb = new TextBlock();
             // The label alignment and the TextBlock alignment are kept in step, so wrapped lines
             // align the same way as the block.
             if (x.Attributes["HorizontalContentAlignment"].Value == "Left")
             {
-                rect.HorizontalContentAlignment = HorizontalAlignment.Left;
+                label.HorizontalContentAlignment = HorizontalAlignment.Left;
                 tb.TextAlignment = TextAlignment.Left;
             }
             else if (x.Attributes["HorizontalContentAlignment"].Value == "Center")
             {
-                rect.HorizontalContentAlignment = HorizontalAlignment.Center;
+                label.HorizontalContentAlignment = HorizontalAlignment.Center;
                 tb.TextAlignment = TextAlignment.Center;
             }
             else
             {
-                rect.HorizontalContentAlignment = HorizontalAlignment.Right;
+                label.HorizontalContentAlignment = HorizontalAlignment.Right;
                 tb.TextAlignment = TextAlignment.Right;
             }
 
             if (x.Attributes["VerticalContentAlignment"].Value == "Top")
-                rect.VerticalContentAlignment = VerticalAlignment.Top;
+                label.VerticalContentAlignment = VerticalAlignment.Top;
             else if (x.Attributes["VerticalContentAlignment"].Value == "Center")
-                rect.VerticalContentAlignment = VerticalAlignment.Center;
+                label.VerticalContentAlignment = VerticalAlignment.Center;
             else
-                rect.VerticalContentAlignment = VerticalAlignment.Bottom;
+                label.VerticalContentAlignment = VerticalAlignment.Bottom;
 
             if (x.Attributes["FontWeight"].Value == "Bold")
-                rect.FontWeight = FontWeights.Bold;
+                label.FontWeight = FontWeights.Bold;
             else
-                rect.FontWeight = FontWeights.Normal;
+                label.FontWeight = FontWeights.Normal;
 
             if (x.Attributes["FontStyle"].Value == "Italic")
-                rect.FontStyle = FontStyles.Italic;
+                label.FontStyle = FontStyles.Italic;
             else
-                rect.FontStyle = FontStyles.Normal;
+                label.FontStyle = FontStyles.Normal;
 
             
             
             tb.TextWrapping = TextWrapping.Wrap;
             tb.Text = x.Attributes["Text"].Value;
             
-            rect.Content = tb;
+            label.Content = tb;
 
-            Canvas.SetTop(rect, double.Parse(xbv.Attributes["Y"].Value));
-            Canvas.SetLeft(rect, double.Parse(xbv.Attributes["X"].Value));
-            rect.Height = double.Parse(xbv.Attributes["Height"].Value);
-            rect.Width = double.Parse(xbv.Attributes["Width"].Value);
+            Canvas.SetTop(label, double.Parse(xbv.Attributes["Y"].Value));
+            Canvas.SetLeft(label, double.Parse(xbv.Attributes["X"].Value));
+            label.Height = double.Parse(xbv.Attributes["Height"].Value);
+            label.Width = double.Parse(xbv.Attributes["Width"].Value);
             double angle = double.Parse(xbv.Attributes["Angle"].Value);
 
             if (angle != 0)
             {
                 var rotation = new System.Windows.Media.RotateTransform();
-                rotation.CenterX = rect.Width / 2;
-                rotation.CenterY = rect.Height / 2;
+                rotation.CenterX = label.Width / 2;
+                rotation.CenterY = label.Height / 2;
 
                 var transformGroup = new System.Windows.Media.TransformGroup();
 
@@ -336,35 +335,35 @@ namespace VisualEditor
                 
                 transformGroup.Children.Add(rotation);
 
-                rect.RenderTransform = transformGroup;
+                label.RenderTransform = transformGroup;
             }
 
             // byte.Parse throws for values outside 0 to 255; the error is not caught here.
-            Prop.SetCCAdr(rect, byte.Parse(xcp.Attributes["CCAdr"].Value));
-            Prop.SetCSAdr(rect, byte.Parse(xcp.Attributes["CSAdr"].Value));
-            Prop.SetPPAdr(rect, byte.Parse(xcp.Attributes["PPAdr"].Value));
-            Prop.SetIO(rect, byte.Parse(xcp.Attributes["IO"].Value));
-            Prop.SetID(rect, xcp.Attributes["ID"].Value);
-            Prop.SetDevType(rect, xcp.Attributes["DevType"].Value);
-            Prop.SetCustomNames(rect, xcp.Attributes["CustomNames"].Value);
-            rect.Uid = x.Attributes["UID"].Value;
-            CountUid(rect);
+            Prop.SetCCAdr(label, byte.Parse(xcp.Attributes["CCAdr"].Value));
+            Prop.SetCSAdr(label, byte.Parse(xcp.Attributes["CSAdr"].Value));
+            Prop.SetPPAdr(label, byte.Parse(xcp.Attributes["PPAdr"].Value));
+            Prop.SetIO(label, byte.Parse(xcp.Attributes["IO"].Value));
+            Prop.SetID(label, xcp.Attributes["ID"].Value);
+            Prop.SetDevType(label, xcp.Attributes["DevType"].Value);
+            Prop.SetCustomNames(label, xcp.Attributes["CustomNames"].Value);
+            label.Uid = x.Attributes["UID"].Value;
+            CountUid(label);
 
-            rect.SetValue(Panel.ZIndexProperty, int.Parse(x.Attributes["Z"].Value));
+            label.SetValue(Panel.ZIndexProperty, int.Parse(x.Attributes["Z"].Value));
 
-            rect.Style = DrawTool.CalculateControlStyle(brush);
-            rect.Tag = ShapesExtension.ShapeTag.None;
+            label.Style = DrawTool.CalculateControlStyle(brush);
+            label.Tag = ShapesExtension.ShapeTag.None;
 
             // A non-zero CCAdr marks an element bound to a control address; it is drawn at half
             // opacity and, when asked, listed in the elements panel.
             if ((byte.Parse(xcp.Attributes["CCAdr"].Value)) > 0)
             {
-                rect.Opacity = 0.5;
+                label.Opacity = 0.5;
                 if (needElements)
-                    MakeItemsForElementsPanel(rect);
+                    MakeItemsForElementsPanel(label);
             }
 
-            return rect;
+            return label;
         }
 
         private Rectangle LoadRectangle(XmlNode x, bool needElements)
@@ -548,24 +547,24 @@ namespace VisualEditor
         /// the next number appended. With rename false (an event table, which devices name by its
         /// Uid) the Uid is only counted and never changed.
         /// </summary>
-        private void CountUid(FrameworkElement rect, bool rename = true)
+        private void CountUid(FrameworkElement element, bool rename = true)
         {
-            if (!rename && Regex.Match(rect.Uid, @"\d+").Value == "") { return; }
-            if (rect.Uid == "")
+            if (!rename && Regex.Match(element.Uid, @"\d+").Value == "") { return; }
+            if (element.Uid == "")
             {
                 selectedTool.UidCounter++;
-                rect.Uid = ("Loaded" + selectedTool.UidCounter);
+                element.Uid = ("Loaded" + selectedTool.UidCounter);
             }
             else
             {
                 // Only the first run of digits counts, so A12B34 is read as 12; a run too large
                 // for int throws.
-                string u = Regex.Match(rect.Uid, @"\d+").Value;
+                string u = Regex.Match(element.Uid, @"\d+").Value;
 
                 if (u == "")
                 {
                     selectedTool.UidCounter++;
-                    rect.Uid = (rect.Uid + selectedTool.UidCounter);
+                    element.Uid = (element.Uid + selectedTool.UidCounter);
                 }
                 else
                 {
@@ -586,12 +585,12 @@ namespace VisualEditor
             });
         }
 
-        private Brush GetShapeBrushFromFile(XmlNode b)
+        private Brush GetShapeBrushFromFile(XmlNode node)
         {
             // Color1 takes any string ColorConverter accepts, such as #FF00FF00 or a colour name;
             // a bad value throws.
             return (new SolidColorBrush(
-                (Color) ColorConverter.ConvertFromString(b.Attributes["Color1"].Value)));
+                (Color) ColorConverter.ConvertFromString(node.Attributes["Color1"].Value)));
         }
 
         private XmlDocument GetXmlFromFile(string filename, bool showErrors = true)
@@ -628,7 +627,7 @@ namespace VisualEditor
             }
         }
 
-        private void MainStructute(BackgroundWorker sender, String Template, Canvas cnvs)
+        private void MainStructute(BackgroundWorker worker, String Template, Canvas cnvs)
         {
             #region получение параметров
             // Section width is 235 divided by the section count plus one, in integer division, so
@@ -638,20 +637,20 @@ namespace VisualEditor
             int SectionMaxHeight = 0;
 
             byte NotFullConnectors;
-            int execstring;
+            int rowCount;
 
             foreach (SectionPult section in CSPults)
             {
                 // First pass only counts rows so all sections can share one row height; row 1 is
                 // the section caption and each device adds one row (two in the Iconic and Multi
                 // templates).
-                execstring = 1;
+                rowCount = 1;
 
                 foreach (Device device in section.Devices)
                 {
-                    execstring++;
+                    rowCount++;
                     if (Template == "Iconic" || Template == "Multi")
-                        execstring++;
+                        rowCount++;
 
                     NotFullConnectors = 0;
 
@@ -672,18 +671,18 @@ namespace VisualEditor
                                 // не больше 4 на строку
                                 if (NotFullConnectors == 4)
                                 {
-                                    execstring++;
+                                    rowCount++;
                                     NotFullConnectors = 0;
                                 }
                             }
                             else
-                                execstring++;
+                                rowCount++;
                             NotFullConnectors++;
                         }
                     }
                 }
-                if (execstring > SectionMaxHeight)
-                    SectionMaxHeight = execstring;
+                if (rowCount > SectionMaxHeight)
+                    SectionMaxHeight = rowCount;
             }
             // SectionMaxHeight changes meaning here from a row count to a row height in pixels:
             // 332 divided by the tallest section's rows plus 4 spare rows, in integer division; 10
@@ -708,26 +707,26 @@ namespace VisualEditor
                         // device.Addr plus the offset goes past 255.
                         byte addr = (byte)(device.Addr + (i >> 2));
                         byte typ = (byte)(i & 0x3);
-                        FrameworkElement rect;
+                        FrameworkElement signalShape;
 
                         // Iconic and Multi draw kinds 0 and 1 as ellipses and kinds 2 and 3 as
                         // rectangles; other templates use rectangles for all.
                         if (Template == "Iconic" || Template == "Multi")
                         {
                             if (typ <= 1)
-                                rect = new Ellipse();
+                                signalShape = new Ellipse();
                             else
-                                rect = new Rectangle();
+                                signalShape = new Rectangle();
                         }
                         else
-                            rect = new Rectangle();
+                            signalShape = new Rectangle();
 
-                        Prop.SetCCAdr(rect, CCadr);
-                        Prop.SetCSAdr(rect, section.Addr);
-                        Prop.SetPPAdr(rect, addr);
-                        Prop.SetIO(rect, typ);
-                        Prop.SetDevType(rect, "IINP");
-                        Prop.SetID(rect, device.IONames[i]);
+                        Prop.SetCCAdr(signalShape, CCadr);
+                        Prop.SetCSAdr(signalShape, section.Addr);
+                        Prop.SetPPAdr(signalShape, addr);
+                        Prop.SetIO(signalShape, typ);
+                        Prop.SetDevType(signalShape, "IINP");
+                        Prop.SetID(signalShape, device.IONames[i]);
                         //По умолчанию ничего не рисуется, кроме
                         //тех случаев, когда стоят не дефолтные.
                         if (!(SearchDefaultIOStrings(Convert.ToString(section.Addr),
@@ -736,7 +735,7 @@ namespace VisualEditor
 
                             // Every signal shape is given its properties, but only non-default
                             // ones are kept, so IOs may be empty for a device.
-                            IOs.Add(rect);
+                            IOs.Add(signalShape);
                         }
                     }
 
@@ -744,16 +743,16 @@ namespace VisualEditor
                     // by index.
                     IOss.Add(IOs);
 
-                    var d2 = new Rectangle();
-                    Prop.SetCCAdr(d2, CCadr);
-                    Prop.SetCSAdr(d2, section.Addr);
-                    Prop.SetPPAdr(d2, device.Addr);
+                    var deviceRect = new Rectangle();
+                    Prop.SetCCAdr(deviceRect, CCadr);
+                    Prop.SetCSAdr(deviceRect, section.Addr);
+                    Prop.SetPPAdr(deviceRect, device.Addr);
                     // IO value 4 marks a device or section caption box, above the 0 to 3 range
                     // used by signal kinds.
-                    Prop.SetIO(d2, 4);
-                    Prop.SetDevType(d2, "DINF");
-                    Prop.SetID(d2, device.Name);
-                    devs.Add(d2);
+                    Prop.SetIO(deviceRect, 4);
+                    Prop.SetDevType(deviceRect, "DINF");
+                    Prop.SetID(deviceRect, device.Name);
+                    devs.Add(deviceRect);
                 }
 
 
@@ -864,8 +863,7 @@ namespace VisualEditor
                 var label = new Label();
 
                 // Font size is the smaller of the width-based size (1.42 times the width over
-                // CSTextLength) and the row height minus 4; with CSTextLength of 0 the integer
-                // division throws.
+                // CSTextLength) and the row height minus 4.
                 int stringSize = (int)(SectionWidth * 1.42 / CSTextLength);
                 int accessibleSize = SectionHeight - 4;
                 int currentSize = accessibleSize;
@@ -931,9 +929,9 @@ namespace VisualEditor
 
             // Devices are stacked upward: each NewDevice call gets the current y and returns the y
             // for the next one, and IOsLists[counter] must line up with Device_List by index.
-            foreach (Rectangle rect2 in Device_List)
+            foreach (Rectangle deviceRect in Device_List)
             {
-                y = NewDevice(x, y, rect2, (ArrayList)IOsLists[counter], SectionHeight, SectionWidth, Template,
+                y = NewDevice(x, y, deviceRect, (ArrayList)IOsLists[counter], SectionHeight, SectionWidth, Template,
                     cnvs);
                 counter++;
             }

@@ -300,8 +300,7 @@ namespace VisualEditor
 
         private void OpenFileClickInMenu(object sender, RoutedEventArgs e)
         {
-            Fluent.MenuItem tmp = sender as Fluent.MenuItem;
-            Load(tmp.Tag.ToString());
+            Load((sender as Fluent.MenuItem).Tag.ToString());
         }
 
         private void metroWindow_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
@@ -538,45 +537,45 @@ namespace VisualEditor
             int height = SectionHeight;
 
             // Anything that is not a Rectangle is treated as an Ellipse. Any other element type
-            // would make e null here.
+            // would make ellipse null here.
             if (ele is System.Windows.Shapes.Rectangle)
             {
-                System.Windows.Shapes.Rectangle r = ele as System.Windows.Shapes.Rectangle;
+                System.Windows.Shapes.Rectangle rectangle = ele as System.Windows.Shapes.Rectangle;
                 if (Template == "Iconic")
                 {
-                    r.SetValue(Canvas.TopProperty, y - height + 1);
-                    r.SetValue(Canvas.LeftProperty, x);
-                    r.Width = height - 2;
-                    r.Height = height - 2;
+                    rectangle.SetValue(Canvas.TopProperty, y - height + 1);
+                    rectangle.SetValue(Canvas.LeftProperty, x);
+                    rectangle.Width = height - 2;
+                    rectangle.Height = height - 2;
                 }
                 else
                 {
                     // Normal IO rectangles sit 2 above the section line and are inset by 4 on each
                     // side inside the device outline.
-                    r.SetValue(Canvas.TopProperty, y - height - 2);
-                    r.SetValue(Canvas.LeftProperty, x + 4);
-                    r.Width = SectionWidth - 8;
-                    r.Height = height - 1;
+                    rectangle.SetValue(Canvas.TopProperty, y - height - 2);
+                    rectangle.SetValue(Canvas.LeftProperty, x + 4);
+                    rectangle.Width = SectionWidth - 8;
+                    rectangle.Height = height - 1;
                 }
 
-                r.Tag = ShapesExtension.ShapeTag.None;
-                r.Style = DrawTool.CalculateShapeStyle(TemplateIO_Brush, System.Windows.Media.Brushes.Black, 1);
-                r.Cursor = canvas.Cursor;
-                r.Opacity = .5;
-                cnvs.Children.Add(r);
+                rectangle.Tag = ShapesExtension.ShapeTag.None;
+                rectangle.Style = DrawTool.CalculateShapeStyle(TemplateIO_Brush, System.Windows.Media.Brushes.Black, 1);
+                rectangle.Cursor = canvas.Cursor;
+                rectangle.Opacity = .5;
+                cnvs.Children.Add(rectangle);
             }
             else
             {
-                System.Windows.Shapes.Ellipse e = ele as System.Windows.Shapes.Ellipse;
-                e.Tag = ShapesExtension.ShapeTag.None;
-                e.Style = DrawTool.CalculateShapeStyle(TemplateIO_Brush, System.Windows.Media.Brushes.Black, 1);
-                e.SetValue(Canvas.TopProperty, y - height + 1);
-                e.SetValue(Canvas.LeftProperty, x);
-                e.Width = height - 2;
-                e.Height = height - 2;
-                e.Cursor = canvas.Cursor;
-                e.Opacity = .5;
-                cnvs.Children.Add(e);
+                System.Windows.Shapes.Ellipse ellipse = ele as System.Windows.Shapes.Ellipse;
+                ellipse.Tag = ShapesExtension.ShapeTag.None;
+                ellipse.Style = DrawTool.CalculateShapeStyle(TemplateIO_Brush, System.Windows.Media.Brushes.Black, 1);
+                ellipse.SetValue(Canvas.TopProperty, y - height + 1);
+                ellipse.SetValue(Canvas.LeftProperty, x);
+                ellipse.Width = height - 2;
+                ellipse.Height = height - 2;
+                ellipse.Cursor = canvas.Cursor;
+                ellipse.Opacity = .5;
+                cnvs.Children.Add(ellipse);
             }
 
             // Iconic IO entries are icon-only, so they never get a text label.
@@ -611,12 +610,10 @@ namespace VisualEditor
                     labelio.Tag = ShapesExtension.ShapeTag.None;
                     labelio.Style = DrawTool.CalculateControlStyle(Brushes.Black);
              
-                    // Despite the names, tx holds the top coordinate and ty holds the left
-                    // coordinate.
-                    double tx = y - height;
-                    double ty = x + 6;
-                    labelio.SetValue(Canvas.TopProperty, tx);
-                    labelio.SetValue(Canvas.LeftProperty, ty);
+                    double labelTop = y - height;
+                    double labelLeft = x + 6;
+                    labelio.SetValue(Canvas.TopProperty, labelTop);
+                    labelio.SetValue(Canvas.LeftProperty, labelLeft);
                     labelio.Width = SectionWidth - 9;
                     labelio.Height = SectionHeight;
                     labelio.Cursor = canvas.Cursor;
