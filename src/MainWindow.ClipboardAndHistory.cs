@@ -88,21 +88,21 @@ namespace VisualEditor
             {
                 selectedTool.selectShapes(null);
                 Point pos = Mouse.GetPosition(canvas);
-                string strbuilder = Clipboard.GetText(TextDataFormat.Xaml);
+                string clipboardText = Clipboard.GetText(TextDataFormat.Xaml);
                 // An empty clipboard (or one with no XAML text) leaves the canvas unchanged. The
                 // selection has already been cleared above.
-                if (strbuilder != "")
+                if (clipboardText != "")
                 {
                     XmlDocument doc = new XmlDocument();
                     // With no resolver, external entities and DTDs named in the clipboard text are
                     // not fetched while parsing.
                     doc.XmlResolver = null;
-                    doc.LoadXml(strbuilder);
+                    doc.LoadXml(clipboardText);
                     Canvas bufcanvas = new Canvas();
                     // Reading the XML is the first half of the progress bar and placing the shapes
                     // is the second, so each step adds 50 divided by the item count. For example,
                     // 10 nodes give 5% per node.
-                    double rounder = 50.0d / (doc.DocumentElement.ChildNodes.Count);
+                    double progressStep = 50.0d / (doc.DocumentElement.ChildNodes.Count);
                     statusprogress = 0;
                     progressreport = 0;
                     if (doc.DocumentElement.ChildNodes.Count > defaultLoadingScreenValue)
@@ -117,70 +117,70 @@ namespace VisualEditor
                         MainLoadingElements(menuNode, bufcanvas.Children, null, false);
                         if (doc.DocumentElement.ChildNodes.Count > defaultLoadingScreenValue)
                         {
-                            ShowProcessingProgress(rounder, 100);
+                            ShowProcessingProgress(progressStep, 100);
                         }
                     }
-                    rounder = 50.0 / bufcanvas.Children.Count;
+                    progressStep = 50.0 / bufcanvas.Children.Count;
                     if (bufcanvas.Children.Count > 0)
                     {
                         List<FrameworkElement> bufqueue = new List<FrameworkElement>();
-                        FrameworkElement groupElement = bufcanvas.Children[0] as FrameworkElement;
+                        FrameworkElement firstElement = bufcanvas.Children[0] as FrameworkElement;
                         // The offset is the first element's top-left minus the cursor position.
                         // For example, a shape at (300, 200) pasted with the cursor at (120, 80)
                         // gives an offset of (180, 120), which is subtracted from every pasted
                         // shape.
-                        double MinX = 0, MinY = 0;
-                        if (groupElement is Control || groupElement is GroupBorder || groupElement is ImageBorder || groupElement is ButtonLinkBorder || groupElement is Ellipse || groupElement is Rectangle)
+                        double offsetX = 0, offsetY = 0;
+                        if (firstElement is Control || firstElement is GroupBorder || firstElement is ImageBorder || firstElement is ButtonLinkBorder || firstElement is Ellipse || firstElement is Rectangle)
                         {
-                            MinX = (double)(groupElement).GetValue(Canvas.LeftProperty) - pos.X;
-                            MinY = (double)(groupElement).GetValue(Canvas.TopProperty) - pos.Y;
+                            offsetX = (double)(firstElement).GetValue(Canvas.LeftProperty) - pos.X;
+                            offsetY = (double)(firstElement).GetValue(Canvas.TopProperty) - pos.Y;
                         }
-                        else if (groupElement is System.Windows.Shapes.Path)
+                        else if (firstElement is System.Windows.Shapes.Path)
                         {
                             // This scans every point for the smallest X and Y, so the path's
                             // bounding-box corner is the anchor for the offset.
-                            Point[] pointsBuffer = (groupElement as System.Windows.Shapes.Path).GetSegment().Points.ToArray();
-                            double MaxX, TempY, MaxY;
-                            double TempX;
-                            TempX = MaxX = pointsBuffer[0].X;
-                            TempY = MaxY = pointsBuffer[0].Y;
+                            Point[] pointsBuffer = (firstElement as System.Windows.Shapes.Path).GetSegment().Points.ToArray();
+                            double MaxX, minY, MaxY;
+                            double minX;
+                            minX = MaxX = pointsBuffer[0].X;
+                            minY = MaxY = pointsBuffer[0].Y;
                             for (int j = 0; j < pointsBuffer.Length; j++)
                             {
-                                if (pointsBuffer[j].Y < TempY)
-                                    TempY = pointsBuffer[j].Y;
-                                if (pointsBuffer[j].X < TempX)
-                                    TempX = pointsBuffer[j].X;
+                                if (pointsBuffer[j].Y < minY)
+                                    minY = pointsBuffer[j].Y;
+                                if (pointsBuffer[j].X < minX)
+                                    minX = pointsBuffer[j].X;
                                 if (pointsBuffer[j].X > MaxX)
                                     MaxX = pointsBuffer[j].X;
                                 if (pointsBuffer[j].Y > MaxY)
                                     MaxY = pointsBuffer[j].Y;
                             }
-                            MinX = TempX - pos.X;
-                            MinY = TempY - pos.Y;
+                            offsetX = minX - pos.X;
+                            offsetY = minY - pos.Y;
                         }
-                        else if (groupElement is System.Windows.Shapes.Polyline)
+                        else if (firstElement is System.Windows.Shapes.Polyline)
                         {
-                            System.Windows.Shapes.Polyline shp = groupElement as System.Windows.Shapes.Polyline;
-                            Point[] pointsBuffer = (groupElement as System.Windows.Shapes.Polyline).Points.ToArray();
-                            double MaxX, TempY, MaxY;
-                            double TempX;
-                            TempX = MaxX = pointsBuffer[0].X;
-                            TempY = MaxY = pointsBuffer[0].Y;
+                            System.Windows.Shapes.Polyline shp = firstElement as System.Windows.Shapes.Polyline;
+                            Point[] pointsBuffer = (firstElement as System.Windows.Shapes.Polyline).Points.ToArray();
+                            double MaxX, minY, MaxY;
+                            double minX;
+                            minX = MaxX = pointsBuffer[0].X;
+                            minY = MaxY = pointsBuffer[0].Y;
                             foreach (Point p in shp.Points)
                             {
-                                if (p.Y < TempY)
-                                    TempY = p.Y;
-                                if (p.X < TempX)
-                                    TempX = p.X;
+                                if (p.Y < minY)
+                                    minY = p.Y;
+                                if (p.X < minX)
+                                    minX = p.X;
                                 if (p.X > MaxX)
                                     MaxX = p.X;
                                 if (p.Y > MaxY)
                                     MaxY = p.Y;
                             }
-                            MinX = TempX - pos.X;
-                            MinY = TempY - pos.Y;
+                            offsetX = minX - pos.X;
+                            offsetY = minY - pos.Y;
                         }
-                        // All shapes are shifted by the same MinX/MinY offset, so the first
+                        // All shapes are shifted by the same offsetX/offsetY offset, so the first
                         // shape's top-left lands at the mouse position and the rest keep their
                         // layout relative to it.
                         while (bufcanvas.Children.Count > 0)
@@ -197,13 +197,13 @@ namespace VisualEditor
                             selectedTool.UidCounter++;
                             if (shape is Control || shape is GroupBorder || shape is Ellipse || shape is Rectangle)
                             {
-                                shape.SetValue(Canvas.LeftProperty, (shape.GetValue(Canvas.LeftProperty) as double?) - (double)MinX);
-                                shape.SetValue(Canvas.TopProperty, (shape.GetValue(Canvas.TopProperty) as double?) - (double)MinY);
+                                shape.SetValue(Canvas.LeftProperty, (shape.GetValue(Canvas.LeftProperty) as double?) - offsetX);
+                                shape.SetValue(Canvas.TopProperty, (shape.GetValue(Canvas.TopProperty) as double?) - offsetY);
                             }
                             else if (shape is ImageBorder)
                             {
-                                shape.SetValue(Canvas.LeftProperty, (shape.GetValue(Canvas.LeftProperty) as double?) - (double)MinX);
-                                shape.SetValue(Canvas.TopProperty, (shape.GetValue(Canvas.TopProperty) as double?) - (double)MinY);
+                                shape.SetValue(Canvas.LeftProperty, (shape.GetValue(Canvas.LeftProperty) as double?) - offsetX);
+                                shape.SetValue(Canvas.TopProperty, (shape.GetValue(Canvas.TopProperty) as double?) - offsetY);
                                 // LoadImage has already put the image file name into the attached
                                 // property.
                                 shape.Tag = ShapesExtension.ShapeTag.None;
@@ -212,8 +212,8 @@ namespace VisualEditor
                             {
                                 ButtonLinkBorder button = shape as ButtonLinkBorder;
                                 // LoadButtonLink has already attached the drag handlers.
-                                button.SetValue(Canvas.LeftProperty, (button.GetValue(Canvas.LeftProperty) as double?) - (double)MinX);
-                                button.SetValue(Canvas.TopProperty, (button.GetValue(Canvas.TopProperty) as double?) - (double)MinY);
+                                button.SetValue(Canvas.LeftProperty, (button.GetValue(Canvas.LeftProperty) as double?) - offsetX);
+                                button.SetValue(Canvas.TopProperty, (button.GetValue(Canvas.TopProperty) as double?) - offsetY);
                             }
                             else if (shape is System.Windows.Shapes.Path)
                             {
@@ -221,8 +221,8 @@ namespace VisualEditor
                                 Point[] pointsBuffer = (shape as System.Windows.Shapes.Path).GetSegment().Points.ToArray();
                                 for (int j = 0; j < pointsBuffer.Length; j++)
                                 {
-                                    pointsBuffer[j].Y = pointsBuffer[j].Y - (double)MinY;
-                                    pointsBuffer[j].X = pointsBuffer[j].X - (double)MinX;
+                                    pointsBuffer[j].Y = pointsBuffer[j].Y - offsetY;
+                                    pointsBuffer[j].X = pointsBuffer[j].X - offsetX;
                                 }
                                 // Path data is rebuilt as one closed figure that starts at the
                                 // first shifted point, so the pasted path keeps its shape at the
@@ -243,15 +243,15 @@ namespace VisualEditor
                             else if (shape is System.Windows.Shapes.Polyline)
                             {
                                 System.Windows.Shapes.Polyline shp = shape as System.Windows.Shapes.Polyline;
-                                Point[] pointsBuffer = (shp as System.Windows.Shapes.Polyline).Points.ToArray();
+                                Point[] pointsBuffer = shp.Points.ToArray();
                                 // The points are cleared and added back one by one after shifting,
                                 // because changing the copies in pointsBuffer does not change the
                                 // polyline.
                                 shp.Points.Clear();
                                 for (int j = 0; j < pointsBuffer.Length; j++)
                                 {
-                                    pointsBuffer[j].Y = pointsBuffer[j].Y - (double)MinY;
-                                    pointsBuffer[j].X = pointsBuffer[j].X - (double)MinX;
+                                    pointsBuffer[j].Y = pointsBuffer[j].Y - offsetY;
+                                    pointsBuffer[j].X = pointsBuffer[j].X - offsetX;
                                     shp.Points.Add(pointsBuffer[j]);
                                 }
                             }
@@ -260,7 +260,7 @@ namespace VisualEditor
                             canvas.Children.Add(shape);
                             if (doc.DocumentElement.ChildNodes.Count > defaultLoadingScreenValue)
                             {
-                                ShowProcessingProgress(rounder, 100);
+                                ShowProcessingProgress(progressStep, 100);
                             }
                             MakeItemsForElementsPanel(shape);
                         }
@@ -370,7 +370,7 @@ namespace VisualEditor
                 GetEditableValues(fr);
             }
         }
-        #endregion test
+        #endregion
         private void GetEditableValues(FrameworkElement s)
         {
             // Canvas.GetLeft and GetTop return NaN when the element has no position set on the
@@ -425,7 +425,7 @@ namespace VisualEditor
 
         #region StartScreen
 
-        //Specify the handlers of the 2 menu items in StartScreen.xaml
+        //The handlers of the start screen's two controls in MainWindow.xaml
         private void ShowStartScreen_OnClick(object sender, RoutedEventArgs e)
         {
             ImportProgressBar.Value = 0;
@@ -520,7 +520,7 @@ namespace VisualEditor
             //1) Проверяем если в обратном ->Undo<-?
             //1а) Если в обычном undo > 1
             //чекаем группу. Если группа одинакова и нет повторения shape, то не записываем, иначе записываем.
-            bool stack = true;
+            bool isRepeat = true;
             // Merging applies only once the undo stack holds more than one item. If the newest
             // item has the same action name and the same Uids in the same order, the new item is
             // dropped and the existing one is pushed back.
@@ -536,15 +536,15 @@ namespace VisualEditor
                             // Uids are compared position by position, so the same elements in a
                             // different order count as a new action.
                             if (HI.FrameworkElementQueue[i].Uid != buf.FrameworkElementQueue[i].Uid)
-                                stack = false;
+                                isRepeat = false;
                         }
                     }
                     else
-                        stack = false;
+                        isRepeat = false;
                 }
                 else
-                    stack = false;
-                if (stack == true)
+                    isRepeat = false;
+                if (isRepeat == true)
                 {
                     HistoryUndo.Push(buf);
                     // A merged change still marks the document as unsaved and shows the star.
@@ -629,13 +629,13 @@ namespace VisualEditor
             ListBox currentPanel = UndoPanel;
             if (lbi.Tag.ToString() != "undo")
                 currentPanel = RedoPanel;
-            int x = currentPanel.Items.IndexOf(lbi);
-            // The undo panel lists the newest action first, so hovering item x selects items 0 to
-            // x, meaning every action that would be undone together with it.
+            int hoveredIndex = currentPanel.Items.IndexOf(lbi);
+            // The undo panel lists the newest action first, so hovering item hoveredIndex selects
+            // items 0 to hoveredIndex, meaning every action that would be undone together with it.
             for (int i = 0; i < currentPanel.Items.Count; i++)
             {
                 ListBoxItem lb = currentPanel.Items[i] as ListBoxItem;
-                if (i <= x)
+                if (i <= hoveredIndex)
                 {
                     lb.IsSelected = true;
                 }
@@ -644,28 +644,28 @@ namespace VisualEditor
                     lb.IsSelected = false;
                 }
             }
-            int first = x + 1;
+            int actionCount = hoveredIndex + 1;
             // This picks the Russian plural by the last one and two digits. 1 and 21 give
             // "действие", 2–4 and 22 give "действия", and 11–14 give "действий" because the
             // tens-and-units minus the units equals 10. For example, 12 gives 12 − 2 = 10.
-            int count = first % 10;
-            int countDozens = first % 100;
+            int lastDigit = actionCount % 10;
+            int lastTwoDigits = actionCount % 100;
             string word = "действий";
-            if ((countDozens - count) != 10)
+            if ((lastTwoDigits - lastDigit) != 10)
             {
-                if (count == 1)
+                if (lastDigit == 1)
                 {
                     word = "действие";
                 }
-                else if (count == 2 || count == 3 || count == 4)
+                else if (lastDigit == 2 || lastDigit == 3 || lastDigit == 4)
                 {
                     word = "действия";
                 }
             }
             if (lbi.Tag.ToString() != "undo")
-                RedoPanelLabel.Content = string.Format("Вернуть {0} {1}.", first, word);
+                RedoPanelLabel.Content = string.Format("Вернуть {0} {1}.", actionCount, word);
             else
-                UndoPanelLabel.Content = string.Format("Отменить {0} {1}.", first, word);
+                UndoPanelLabel.Content = string.Format("Отменить {0} {1}.", actionCount, word);
         }
         #region scroll
 

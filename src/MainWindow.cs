@@ -33,9 +33,9 @@ namespace VisualEditor
         /// Метод добавления новой кнопки в список переименования
         /// </summary>
         /// <param name="IconColor"></param>
-        /// <param name="getTPanel"></param>
+        /// <param name="panel"></param>
         /// <returns></returns>
-        private Fluent.MenuItem CreateNewCustomList(Color IconColor, StackPanel getTPanel)
+        private Fluent.MenuItem CreateNewCustomList(Color IconColor, StackPanel panel)
         {
             // Builds a rename-table menu entry whose icon is a 12x12 swatch of IconColor inside a
             // 16x16 light-gray frame. The swatch brush is shared with the panel background and the
@@ -63,14 +63,11 @@ namespace VisualEditor
 
             newCustomList.Icon = g;
 
-            // getTPanel is already typed as StackPanel, so this cast never yields null from a
-            // non-null argument; a null getTPanel throws at the Uid read below.
-            StackPanel getPanel = getTPanel as StackPanel;
             // The menu header is the panel's Uid. Uid is the key that ties a menu entry to its
             // StackPanel on the canvas, and the header and Uid must stay equal for lookups in
             // other handlers to work.
-            newCustomList.Header = getPanel.Uid;
-            getPanel.Background = b2.Background;
+            newCustomList.Header = panel.Uid;
+            panel.Background = b2.Background;
             newCustomList.BorderBrush = b2.Background;
 
             StackPanel s = null;
@@ -80,7 +77,7 @@ namespace VisualEditor
             // only added through this method.
             foreach (FrameworkElement item in canvas.Children)
             {
-                if (item is StackPanel && getPanel.Uid == item.Uid)
+                if (item is StackPanel && panel.Uid == item.Uid)
                 {
                     s = item as StackPanel;
                     break;
@@ -112,7 +109,7 @@ namespace VisualEditor
 
             // The panel is added after removing any old one with its Uid, so re-adding the same
             // panel object does not throw for already having a parent.
-            canvas.Children.Add(getPanel);
+            canvas.Children.Add(panel);
 
             newCustomList.Click += CustomNamesListSelect_Click;
 
@@ -166,7 +163,7 @@ namespace VisualEditor
                     // header is a no-op only when the header holds the same instance that was
                     // assigned from this item. The header shown before the loop is compared, so
                     // every selected element gets the table.
-                    if (shownHeader != (object)selectedItem.Header)
+                    if (shownHeader != selectedItem.Header)
                     {
 
                         // "Без переименования" is a reserved header that means "clear the table".
@@ -272,8 +269,8 @@ namespace VisualEditor
                 TextSample.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                 if (selectedTool != null) selectedTool.horizontalalignment = System.Windows.HorizontalAlignment.Left;
             }
-            // The same brush is passed to all three buttons. ColorToggleButton is expected to pick
-            // the look from each button's IsChecked, which is why IsChecked is set first.
+            // The same brush is passed to all three buttons. ColorToggleButton picks the look from
+            // each button's IsChecked, which is why IsChecked is set first.
             Brush brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#CC2B579A"));
             ColorToggleButton(LeftTextAlignButton, brush);
             ColorToggleButton(HorizontalCenterTextAlignButton, brush);
@@ -474,18 +471,18 @@ namespace VisualEditor
                         // DefaultExt and the filter limit the choice to .vme project files. Only
                         // the file name without folder or extension is stored, so the link
                         // resolves by name alone.
-                        Microsoft.Win32.OpenFileDialog openPL2i = new Microsoft.Win32.OpenFileDialog();
-                        openPL2i.CheckFileExists = true;
-                        openPL2i.CheckPathExists = true;
-                        openPL2i.ValidateNames = true;
-                        openPL2i.Multiselect = false;
-                        openPL2i.DefaultExt = ".vme";
-                        openPL2i.Filter = "Файл VisualEditor|*.vme";
-                        openPL2i.FilterIndex = 0;
+                        Microsoft.Win32.OpenFileDialog openDialog = new Microsoft.Win32.OpenFileDialog();
+                        openDialog.CheckFileExists = true;
+                        openDialog.CheckPathExists = true;
+                        openDialog.ValidateNames = true;
+                        openDialog.Multiselect = false;
+                        openDialog.DefaultExt = ".vme";
+                        openDialog.Filter = "Файл VisualEditor|*.vme";
+                        openDialog.FilterIndex = 0;
                         // ShowDialog returns null only while the dialog is open. After it closes
                         // the value is true or false, so .Value does not throw here; cancel leaves
                         // the link unchanged.
-                        if (openPL2i.ShowDialog().Value)
+                        if (openDialog.ShowDialog().Value)
                         {
                             List<FrameworkElement> HistList = new List<FrameworkElement>();
                             HistList.Add(element);
@@ -496,7 +493,7 @@ namespace VisualEditor
                                 Remove = false
                             };
                             SelectedTool_AddHistoryAction(hi);
-                            string filename = Path.GetFileNameWithoutExtension(openPL2i.FileName);
+                            string filename = Path.GetFileNameWithoutExtension(openDialog.FileName);
                             ButtonLink.Content = filename;
                             Prop.SetButtonFilename(element, filename);
                         }
@@ -520,7 +517,7 @@ namespace VisualEditor
             RenameListDropDownButtonColor.Background = System.Windows.Media.Brushes.Transparent;
 
             // SetToolType is called before ClearAll so no drawing operation is active while
-            // elements are removed. selectedTool is assumed non-null here, unlike in the other
+            // elements are removed. selectedTool is not null-checked here, unlike in the other
             // handlers.
             selectedTool.SetToolType(DrawToolType.Pointer);
             selectedTool.ClearAll();
@@ -593,14 +590,14 @@ namespace VisualEditor
         {
             if (!saved)
             {
-                Unsaved EventsWindow = new Unsaved();
-                if (EventsWindow.ShowDialog() == false)
+                Unsaved unsavedWindow = new Unsaved();
+                if (unsavedWindow.ShowDialog() == false)
                 {
                     e.Cancel = true;
                 }
                 else
                 {
-                    if (EventsWindow.action == "save")
+                    if (unsavedWindow.action == "save")
                     {
                         if (openedfilepath != "")
                         {
@@ -650,8 +647,7 @@ namespace VisualEditor
 
         private void About_Click(object sender, RoutedEventArgs e)
         {
-            About AboutWindow = new About();
-            AboutWindow.ShowDialog();
+            new About().ShowDialog();
         }
 
         private void StackPanel_PreviewMouseDown(object sender, MouseButtonEventArgs e)
