@@ -31,10 +31,10 @@ namespace VisualEditor
         /// <summary>
         ///Инициалзация значений полей в зависимости от значения переменных
         /// </summary>
-        public void InitializeValues(StackPanel SP, String Name)
+        public void InitializeValues(StackPanel SP, String name)
         {
             ///Устанавливаем имя
-            this.ListName.Text = Name;
+            this.ListName.Text = name;
             // With a null panel the dialog keeps the reset defaults and only the name is replaced.
             if (SP != null)
             {
@@ -42,15 +42,13 @@ namespace VisualEditor
                 // type or none would fail here.
                 Brush c = SP.Background;
                 byte a = (((Color)c.GetValue(SolidColorBrush.ColorProperty)).A);
-                // The red and green channels are read into swapped variables and swapped again in
-                // FromArgb, so the colour is rebuilt with its channels in their original places.
-                byte r = (((Color)c.GetValue(SolidColorBrush.ColorProperty)).G);
-                byte g = (((Color)c.GetValue(SolidColorBrush.ColorProperty)).R);
+                byte g = (((Color)c.GetValue(SolidColorBrush.ColorProperty)).G);
+                byte r = (((Color)c.GetValue(SolidColorBrush.ColorProperty)).R);
                 byte b = (((Color)c.GetValue(SolidColorBrush.ColorProperty)).B);
 
 
                 ///Устанавливаем выбранный цвет
-                this.colorGalleryIcon.SelectedColor = Color.FromArgb(a, g, r, b);
+                this.colorGalleryIcon.SelectedColor = Color.FromArgb(a, r, g, b);
                 ///Пробегаем по тегам из точки и в зависимости от разметки их присваиваем нужному полю
                 foreach (Separator entry in SP.Children)
                 {

@@ -140,7 +140,7 @@ namespace VisualEditor
                                             // the old and new rotations, so the element does not
                                             // jump when the centre moves.
                                             if (rt.CenterX != rotate.CenterX || rt.CenterY != rotate.CenterY)
-                                                DrawTool.CalculateRotationFix((FrameworkElement)selection, rt, rotate);
+                                                DrawTool.CalculateRotationFix(selection, rt, rotate);
 
                                             rt.Angle = AngleDoubleUpDown.Value.Value;
                                             // The old RotateTransform is taken out and the new one
@@ -162,10 +162,10 @@ namespace VisualEditor
                                         // An element with no group, or with a single plain
                                         // transform, gets a new group holding only the rotation,
                                         // and any transform it had before is replaced.
-                                        TransformGroup tfgfin = new TransformGroup();
+                                        TransformGroup newGroup = new TransformGroup();
                                         rt.Angle = AngleDoubleUpDown.Value.Value;
-                                        tfgfin.Children.Add(rt);
-                                        selection.RenderTransform = tfgfin;
+                                        newGroup.Children.Add(rt);
+                                        selection.RenderTransform = newGroup;
                                     }
                                     break;
                             }
@@ -240,10 +240,8 @@ namespace VisualEditor
                             $"ICO Files (*.ico)|*.ico";
                         // FilterIndex is 1-based, so 0 selects the first filter, which is JPG.
                         dialog.FilterIndex = 0;
-                        var res = dialog.ShowDialog() as bool?;
-                        // ShowDialog returns null or false on cancel; in both cases nothing is
-                        // recorded or changed.
-                        if (res.Value)
+                        // ShowDialog returns false on cancel, so nothing is recorded or changed.
+                        if (dialog.ShowDialog().Value)
                         {
                             List<FrameworkElement> fe = new List<FrameworkElement>();
                             fe.Add(selection);
@@ -284,7 +282,7 @@ namespace VisualEditor
         {
             // Despite the name, this handler serves ByteUpDown fields, so every address is in the
             // range 0 to 255.
-            Xceed.Wpf.Toolkit.ByteUpDown dud = sender as Xceed.Wpf.Toolkit.ByteUpDown;
+            Xceed.Wpf.Toolkit.ByteUpDown upDown = sender as Xceed.Wpf.Toolkit.ByteUpDown;
 
             if (selectedTool != null)
             {
@@ -293,7 +291,7 @@ namespace VisualEditor
                     // Images and link buttons carry no device address and are skipped. Every other
                     // selected element gets its own history entry.
                     if (!(s is ImageBorder) && !(s is ButtonLinkBorder))
-                        if (dud.Tag != null && dud.Value.HasValue)
+                        if (upDown.Tag != null && upDown.Value.HasValue)
                         {
                             List<FrameworkElement> fe = new List<FrameworkElement>();
                             fe.Add(s);
@@ -302,14 +300,14 @@ namespace VisualEditor
                             hi.Remove = false;
                             hi.Action = "Изменен системный параметр";
                             SelectedTool_AddHistoryAction(hi);
-                            switch (dud.Name)
+                            switch (upDown.Name)
                             {
                                 case "CC_ValueUpDown":
-                                    Prop.SetCCAdr(s, (byte)dud.Value);
+                                    Prop.SetCCAdr(s, (byte)upDown.Value);
                                     // A CC address of 0 means the element is not a device. It is
                                     // shown fully opaque and removed from the panel, and the later
                                     // fields do not put it back.
-                                    if ((int?)dud.Value == 0)
+                                    if (upDown.Value == 0)
                                     {
                                         s.Opacity = 1;
                                         RemoveItemFromElementsPanel(s);
@@ -318,13 +316,13 @@ namespace VisualEditor
                                     else
                                         goto default;
                                 case "CS_ValueUpDown":
-                                    Prop.SetCSAdr(s, (byte)dud.Value);
+                                    Prop.SetCSAdr(s, (byte)upDown.Value);
                                     goto default;
                                 case "PP_ValueUpDown":
-                                    Prop.SetPPAdr(s, (byte)dud.Value);
+                                    Prop.SetPPAdr(s, (byte)upDown.Value);
                                     goto default;
                                 case "ActivatorValueUpDown":
-                                    Prop.SetIO(s, (byte)dud.Value);
+                                    Prop.SetIO(s, (byte)upDown.Value);
                                     goto default;
                                 default:
                                     if (Prop.GetCCAdr(s) > 0)
@@ -451,19 +449,19 @@ namespace VisualEditor
             // Both the item and its label are mirrored horizontally with the same transform. The
             // two flips cancel out, so the text reads normally while the item's layout is
             // mirrored.
-            var rt = new ScaleTransform(-1, 1);
+            var mirror = new ScaleTransform(-1, 1);
             Fluent.MenuItem mi = new Fluent.MenuItem();
             mi.Uid = s.Uid;
             mi.Tag = content;
             mi.Click += ElementsPanelItem_Click;
             var point = new Point(0.5, 0.5);
             mi.RenderTransformOrigin = point;
-            mi.RenderTransform = rt;
+            mi.RenderTransform = mirror;
 
             Label label = new Label();
             label.FontWeight = FontWeights.Bold;
             label.RenderTransformOrigin = point;
-            label.RenderTransform = rt;
+            label.RenderTransform = mirror;
             label.Content = content;
             mi.Header = label;
 
@@ -559,12 +557,12 @@ namespace VisualEditor
                 // filled with the style's Fill.
                 Polyline pf = new Polyline { Points = { new Point(0, 0), new Point(8, 16), new Point(16, 0) } };
                 var figurePoints = pf.Points.ToArray();
-                var bezigierSegment = new PolyLineSegment();
-                bezigierSegment.Points = new PointCollection(figurePoints);
+                var segment = new PolyLineSegment();
+                segment.Points = new PointCollection(figurePoints);
                 var pathFigure = new PathFigure();
                 pathFigure.IsClosed = true;
                 pathFigure.StartPoint = figurePoints[0];
-                pathFigure.Segments.Add(bezigierSegment);
+                pathFigure.Segments.Add(segment);
                 var pathGeometry = new PathGeometry();
                 pathGeometry.Figures.Add(pathFigure);
                 p.Data = pathGeometry;
@@ -636,13 +634,13 @@ namespace VisualEditor
         /// <param name="sender">DeviceNameTextBox</param>
         private void DeviceNameTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Xceed.Wpf.Toolkit.WatermarkTextBox dud = sender as Xceed.Wpf.Toolkit.WatermarkTextBox;
+            Xceed.Wpf.Toolkit.WatermarkTextBox nameBox = sender as Xceed.Wpf.Toolkit.WatermarkTextBox;
             if (selectedTool != null)
                 selectedTool.Selection.ForEach(delegate (FrameworkElement s)
                 {
                     // The rename happens only while the box has focus, so filling it in from code
                     // does not rename the selection.
-                    if (!(s is ImageBorder) && !(s is ButtonLinkBorder) && dud.IsFocused)
+                    if (!(s is ImageBorder) && !(s is ButtonLinkBorder) && nameBox.IsFocused)
                     {
                         List<FrameworkElement> fe = new List<FrameworkElement>();
                         fe.Add(s);

@@ -41,9 +41,9 @@ namespace VisualEditor
                     AngleDoubleUpDown.IsEnabled = true;
                     GetEditableValues(item);
                     // An ImageBorder's child is cast with "as", so an ImageBorder without an Image
-                    // child leaves imageContainer null and the next line throws.
-                    Image imageContainer = (((ImageBorder)item).Child as Image);
-                    currentImageButton.Source = imageContainer.Source;
+                    // child leaves image null and the next line throws.
+                    Image image = (((ImageBorder)item).Child as Image);
+                    currentImageButton.Source = image.Source;
                     // Images carry no device addresses, so the address panels stay disabled even
                     // though the position fields are enabled.
                     DisableSystemValues();

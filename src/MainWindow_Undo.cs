@@ -49,7 +49,7 @@ namespace VisualEditor
                 h.FrameworkElementQueue.Clear();
                 // The two passes each fill half of the progress bar: 10 nodes give 5% per element
                 // in the removal pass.
-                double increaseP = ((double)50) / (double)doc.DocumentElement.ChildNodes.Count;
+                double increaseP = 50 / (double)doc.DocumentElement.ChildNodes.Count;
                 statusprogress = 0; progressreport = 0;
                 foreach (XmlNode item in doc.DocumentElement.ChildNodes.OfType<XmlNode>())
                 {
@@ -60,42 +60,42 @@ namespace VisualEditor
                 // First pass takes the step's current elements off the canvas, matching them by
                 // Uid. When nothing matches, the new FrameworkElement placeholder is removed
                 // instead, which does nothing.
-                for (int item = 0; item < h.FrameworkElementQueue.Count; item++)
+                for (int index = 0; index < h.FrameworkElementQueue.Count; index++)
                 {
                     if (h.Remove)
                     {
                         FrameworkElement itemToDelete = new FrameworkElement();
-                        foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[item].Uid) { itemToDelete = existingItem; break; } }
+                        foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[index].Uid) { itemToDelete = existingItem; break; } }
                         canvas.Children.Remove(itemToDelete);
                         RemoveItemFromElementsPanel(itemToDelete);
                     }
                     else if (h.IsGroup == 1)
                     {
-                        if (item == 0)
+                        if (index == 0)
                         {
                             FrameworkElement itemToDelete = new FrameworkElement();
-                            foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[item].Uid) { itemToDelete = existingItem; break; } }
+                            foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[index].Uid) { itemToDelete = existingItem; break; } }
                             canvas.Children.Remove(itemToDelete);
                         }
                     }
                     else if (h.IsGroup == 2)
                     {
-                        if (item != 0)
+                        if (index != 0)
                         {
                             FrameworkElement itemToDelete = new FrameworkElement();
-                            foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[item].Uid) { itemToDelete = existingItem; break; } }
+                            foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[index].Uid) { itemToDelete = existingItem; break; } }
                             canvas.Children.Remove(itemToDelete);
                         }
                     }
                     else
                     {
                         FrameworkElement itemToDelete = new FrameworkElement();
-                        foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[item].Uid) { itemToDelete = existingItem; break; } }
+                        foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[index].Uid) { itemToDelete = existingItem; break; } }
                         canvas.Children.Remove(itemToDelete);
                         // Removed instances are kept so the history points at the same objects as
                         // the canvas after the swap at the end.
                         buffer.Add(itemToDelete);
-                        MakeItemsForElementsPanel(h.FrameworkElementQueue[item]);
+                        MakeItemsForElementsPanel(h.FrameworkElementQueue[index]);
                         if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ShowProcessingProgress(increaseP, 100); }
                     }
                 }
@@ -103,7 +103,7 @@ namespace VisualEditor
                 ElementsPanel.Visibility = Visibility.Visible;
 
                 increaseP = 50 / (double)h.FrameworkElementQueue.Count;
-                for (int item = 0; item < h.FrameworkElementQueue.Count; item++)
+                for (int index = 0; index < h.FrameworkElementQueue.Count; index++)
                 {
                     if (h.Remove)
                     {
@@ -111,29 +111,29 @@ namespace VisualEditor
                     }
                     else if (h.IsGroup == 1)
                     {
-                        if (item != 0)
+                        if (index != 0)
                         {
-                            h.FrameworkElementQueue[item].Tag = ShapeTag.None;
+                            h.FrameworkElementQueue[index].Tag = ShapeTag.None;
                             // indexInCollection puts elements back at their original z-order
                             // slots; without it they are appended on top.
-                            if (h.indexInCollection != null) { canvas.Children.Insert(h.indexInCollection[item], h.FrameworkElementQueue[item]); }
-                            else { canvas.Children.Add(h.FrameworkElementQueue[item]); }
+                            if (h.indexInCollection != null) { canvas.Children.Insert(h.indexInCollection[index], h.FrameworkElementQueue[index]); }
+                            else { canvas.Children.Add(h.FrameworkElementQueue[index]); }
                         }
                     }
                     else if (h.IsGroup == 2)
                     {
-                        if (item == 0)
+                        if (index == 0)
                         {
-                            h.FrameworkElementQueue[item].Tag = ShapeTag.None;
-                            if (h.indexInCollection != null) { canvas.Children.Insert(h.indexInCollection[item], h.FrameworkElementQueue[item]); }
-                            else { canvas.Children.Add(h.FrameworkElementQueue[item]); }
+                            h.FrameworkElementQueue[index].Tag = ShapeTag.None;
+                            if (h.indexInCollection != null) { canvas.Children.Insert(h.indexInCollection[index], h.FrameworkElementQueue[index]); }
+                            else { canvas.Children.Add(h.FrameworkElementQueue[index]); }
                         }
                     }
                     else
                     {
-                        h.FrameworkElementQueue[item].Tag = ShapeTag.None;
-                        if (h.indexInCollection != null) { canvas.Children.Insert(h.indexInCollection[item], h.FrameworkElementQueue[item]); }
-                        else { canvas.Children.Add(h.FrameworkElementQueue[item]); }
+                        h.FrameworkElementQueue[index].Tag = ShapeTag.None;
+                        if (h.indexInCollection != null) { canvas.Children.Insert(h.indexInCollection[index], h.FrameworkElementQueue[index]); }
+                        else { canvas.Children.Add(h.FrameworkElementQueue[index]); }
                     }
                     if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ShowProcessingProgress(increaseP, 100); }
                 }
@@ -141,13 +141,13 @@ namespace VisualEditor
                 else if (h.IsGroup != 1 && h.IsGroup != 2) { selectedTool.selectShape(h.FrameworkElementQueue[h.FrameworkElementQueue.Count - 1], true); }
                 // Rebuilt elements that match a removed instance by Uid are replaced with that
                 // instance, so the later serialisation and redo work on the real canvas objects.
-                for (int item = 0; item < h.FrameworkElementQueue.Count; item++)
+                for (int index = 0; index < h.FrameworkElementQueue.Count; index++)
                 {
                     foreach (FrameworkElement bufferItem in buffer)
                     {
-                        if (bufferItem.Uid == h.FrameworkElementQueue[item].Uid)
+                        if (bufferItem.Uid == h.FrameworkElementQueue[index].Uid)
                         {
-                            h.FrameworkElementQueue[item] = bufferItem;
+                            h.FrameworkElementQueue[index] = bufferItem;
                         }
                     }
                 }
@@ -208,7 +208,7 @@ namespace VisualEditor
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(h.Serialize);
                 h.FrameworkElementQueue.Clear();
-                double increaseP = ((double)50) / (double)doc.DocumentElement.ChildNodes.Count;
+                double increaseP = 50 / (double)doc.DocumentElement.ChildNodes.Count;
                 statusprogress = 0; progressreport = 0;
                 foreach (XmlNode item in doc.DocumentElement.ChildNodes.OfType<XmlNode>())
                 {
@@ -216,90 +216,90 @@ namespace VisualEditor
                 }
                 ElementsPanel.Visibility = Visibility.Hidden;
                 List<FrameworkElement> buffer = new List<FrameworkElement>();
-                for (int item = 0; item < h.FrameworkElementQueue.Count; item++)
+                for (int index = 0; index < h.FrameworkElementQueue.Count; index++)
                 {
                     if (!h.Remove)
                     {
                         if (h.IsGroup == 2)
                         {
-                            if (item == 0)
+                            if (index == 0)
                             {
                                 FrameworkElement itemToDelete = new FrameworkElement();
-                                foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[item].Uid) { itemToDelete = existingItem; break; } }
+                                foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[index].Uid) { itemToDelete = existingItem; break; } }
                                 canvas.Children.Remove(itemToDelete);
                             }
                         }
                         else if (h.IsGroup == 1)
                         {
-                            if (item != 0)
+                            if (index != 0)
                             {
                                 FrameworkElement itemToDelete = new FrameworkElement();
-                                foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[item].Uid) { itemToDelete = existingItem; break; } }
+                                foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[index].Uid) { itemToDelete = existingItem; break; } }
                                 canvas.Children.Remove(itemToDelete);
                             }
                         }
                         else
                         {
                             FrameworkElement itemToDelete = new FrameworkElement();
-                            foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[item].Uid) { itemToDelete = existingItem; break; } }
+                            foreach (FrameworkElement existingItem in canvas.Children) { if (existingItem.Uid == h.FrameworkElementQueue[index].Uid) { itemToDelete = existingItem; break; } }
                             canvas.Children.Remove(itemToDelete);
                             buffer.Add(itemToDelete);
                             // The delete and cut actions are recognised only by these exact
                             // caption strings, so renaming a caption changes how redo treats that
                             // step.
-                            if (h.Action != "Объекты удалены" && h.Action != "Объект удален" && h.Action != "Вырезать") { MakeItemsForElementsPanel(h.FrameworkElementQueue[item]); }
+                            if (h.Action != "Объекты удалены" && h.Action != "Объект удален" && h.Action != "Вырезать") { MakeItemsForElementsPanel(h.FrameworkElementQueue[index]); }
                             else { RemoveItemFromElementsPanel(itemToDelete); }
                             if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ShowProcessingProgress(increaseP, 100); }
                         }
                     }
                     // Added elements are listed before SortElementsPanel updates the count.
-                    else { MakeItemsForElementsPanel(h.FrameworkElementQueue[item]); }
+                    else { MakeItemsForElementsPanel(h.FrameworkElementQueue[index]); }
                 }
                 SortElementsPanel();
                 ElementsPanel.Visibility = Visibility.Visible;
 
                 increaseP = 50 / (double)h.FrameworkElementQueue.Count;
-                for (int item = 0; item < h.FrameworkElementQueue.Count; item++)
+                for (int index = 0; index < h.FrameworkElementQueue.Count; index++)
                 {
                     if (h.Remove)
                     {
-                        h.FrameworkElementQueue[item].Tag = ShapeTag.None;
+                        h.FrameworkElementQueue[index].Tag = ShapeTag.None;
                         // Redo appends elements with no saved index, so restored items end up on
                         // top of the z-order.
-                        canvas.Children.Add(h.FrameworkElementQueue[item]);
+                        canvas.Children.Add(h.FrameworkElementQueue[index]);
                     }
                     else if (h.IsGroup == 2)
                     {
-                        if (item != 0)
+                        if (index != 0)
                         {
-                            h.FrameworkElementQueue[item].Tag = ShapeTag.None;
-                            canvas.Children.Add(h.FrameworkElementQueue[item]);
+                            h.FrameworkElementQueue[index].Tag = ShapeTag.None;
+                            canvas.Children.Add(h.FrameworkElementQueue[index]);
                         }
                     }
                     else if (h.IsGroup == 1)
                     {
-                        if (item == 0)
+                        if (index == 0)
                         {
-                            h.FrameworkElementQueue[item].Tag = ShapeTag.None;
-                            canvas.Children.Add(h.FrameworkElementQueue[item]);
+                            h.FrameworkElementQueue[index].Tag = ShapeTag.None;
+                            canvas.Children.Add(h.FrameworkElementQueue[index]);
                         }
                     }
                     else if (h.Action != "Объекты удалены" && h.Action != "Объект удален" && h.Action != "Вырезать")
                     {
-                        h.FrameworkElementQueue[item].Tag = ShapeTag.None;
-                        canvas.Children.Add(h.FrameworkElementQueue[item]);
+                        h.FrameworkElementQueue[index].Tag = ShapeTag.None;
+                        canvas.Children.Add(h.FrameworkElementQueue[index]);
                     }
                     if (h.FrameworkElementQueue.Count > defaultLoadingScreenValue) { ShowProcessingProgress(increaseP, 100); }
                 }
                 if (h.Action == "Объекты удалены" || h.Action == "Объект удален" || h.Action == "Вырезать") { selectedTool.selectShape(null, true); }
                 else if (h.IsGroup != 1 && h.IsGroup != 2) { selectedTool.selectShape(h.FrameworkElementQueue[h.FrameworkElementQueue.Count - 1], true); }
-                for (int item = 0; item < h.FrameworkElementQueue.Count; item++)
+                for (int index = 0; index < h.FrameworkElementQueue.Count; index++)
                 {
                     foreach (FrameworkElement bufferItem in buffer)
                     {
-                        if (bufferItem.Uid == h.FrameworkElementQueue[item].Uid)
+                        if (bufferItem.Uid == h.FrameworkElementQueue[index].Uid)
                         {
-                            h.FrameworkElementQueue[item] = bufferItem;
+                            h.FrameworkElementQueue[index] = bufferItem;
                         }
                     }
                 }
