@@ -1239,9 +1239,9 @@ namespace VisualEditor.Tools
 		private void FinishPoints()
 		{
 			var vertices = points.ToList();
-			bool path = ToolType == DrawToolType.Path;
+			bool isPath = ToolType == DrawToolType.Path;
 			CancelDrawing();
-			if (path)
+			if (isPath)
 			{
 				AddCreated(new Path
 				{

@@ -38,8 +38,8 @@ namespace VisualEditor.Tools
 		/// <summary>
 		/// Создает новый экземпляр класса <see cref="DrawToolDots"/>.
 		/// </summary>
-		/// <param name="s">-исходная фигура.</param>
-		public DrawToolDots(FrameworkElement s) : this() => SetSource(s);
+		/// <param name="shape">-исходная фигура.</param>
+		public DrawToolDots(FrameworkElement shape) : this() => SetSource(shape);
 
 		#endregion
 
@@ -94,22 +94,22 @@ namespace VisualEditor.Tools
 		/// <summary>
 		/// Установить источник.
 		/// </summary>
-		/// <param name="r">-элемент в качестве источника текста.</param>
-		private void setTextSource(FrameworkElement r)
+		/// <param name="element">-элемент в качестве источника текста.</param>
+		private void setTextSource(FrameworkElement element)
 		{
-			var Left = (double)r.GetValue(Canvas.LeftProperty);
-			var Top = (double)r.GetValue(Canvas.TopProperty);
+			var Left = (double)element.GetValue(Canvas.LeftProperty);
+			var Top = (double)element.GetValue(Canvas.TopProperty);
 			Path p = new Path();
 			PolyLineSegment poly = new PolyLineSegment();
 			poly.Points = new PointCollection(new Point[] {     new Point(Left, Top),
-																new Point(Left + r.Width, Top),
-																new Point(Left + r.Width , Top + r.Height),
-																new Point(Left, Top + r.Height)});
+																new Point(Left + element.Width, Top),
+																new Point(Left + element.Width , Top + element.Height),
+																new Point(Left, Top + element.Height)});
 			PathFigure pf = new PathFigure();
 			pf.IsClosed = true;
 			// The figure starts at the bottom-left corner and the polyline then visits TL, TR, BR
 			// and BL. Its points, not StartPoint, become the four corners read back below.
-			pf.StartPoint = new Point(Left,  Top + r.Height);
+			pf.StartPoint = new Point(Left,  Top + element.Height);
 			pf.Segments.Add(poly);
 			var pathGm = new PathGeometry();
 			pathGm.Figures.Add(pf);
@@ -117,13 +117,13 @@ namespace VisualEditor.Tools
 			RotateTransform rt = null;
 			RotateTransform rtGm = new RotateTransform();
 
-			if (r.RenderTransform is TransformGroup)
+			if (element.RenderTransform is TransformGroup)
 			{
-				foreach(var tg in (r.RenderTransform as TransformGroup).Children)
+				foreach(var transform in (element.RenderTransform as TransformGroup).Children)
 				{
-					if (tg is RotateTransform)
+					if (transform is RotateTransform)
 					{
-						rt = tg as RotateTransform;
+						rt = transform as RotateTransform;
 					}
 				}
 
@@ -146,72 +146,72 @@ namespace VisualEditor.Tools
 
 			// The corners are read back after the rotation was applied, so the handles follow the
 			// rotated outline.
-			var ppp = ShapesExtension.ShapesHelper.GetSegment(p).Points.ToArray();
+			var corners = ShapesExtension.ShapesHelper.GetSegment(p).Points.ToArray();
 			// Handle order is centre, then each corner followed by the midpoint of the edge
 			// leading to the next corner. This matches RectPoints: Center = 0, TopLeft = 1, Top =
 			// 2 and so on. Reordering this array changes which handle each RectPoints value names.
-			var p6 = new Point[]{   new Point(Math.Min(ppp[0].X, ppp[1].X) +  Math.Abs(ppp[0].X - ppp[1].X) / 2,
-										Math.Min(ppp[0].Y, ppp[1].Y) +  Math.Abs(ppp[0].Y - ppp[1].Y) / 2),
+			var midpoints = new Point[]{   new Point(Math.Min(corners[0].X, corners[1].X) +  Math.Abs(corners[0].X - corners[1].X) / 2,
+										Math.Min(corners[0].Y, corners[1].Y) +  Math.Abs(corners[0].Y - corners[1].Y) / 2),
 
-									new Point(Math.Min(ppp[1].X, ppp[2].X) +  Math.Abs(ppp[1].X - ppp[2].X) / 2,
-										Math.Min(ppp[1].Y, ppp[2].Y) +  Math.Abs(ppp[1].Y - ppp[2].Y) / 2),
+									new Point(Math.Min(corners[1].X, corners[2].X) +  Math.Abs(corners[1].X - corners[2].X) / 2,
+										Math.Min(corners[1].Y, corners[2].Y) +  Math.Abs(corners[1].Y - corners[2].Y) / 2),
 
-									new Point(Math.Min(ppp[2].X, ppp[3].X) +  Math.Abs(ppp[2].X - ppp[3].X) / 2,
-										Math.Min(ppp[2].Y, ppp[3].Y) +  Math.Abs(ppp[2].Y - ppp[3].Y) / 2),
+									new Point(Math.Min(corners[2].X, corners[3].X) +  Math.Abs(corners[2].X - corners[3].X) / 2,
+										Math.Min(corners[2].Y, corners[3].Y) +  Math.Abs(corners[2].Y - corners[3].Y) / 2),
 
-		   							new Point(Math.Min(ppp[3].X, ppp[0].X) +  Math.Abs(ppp[3].X - ppp[0].X) / 2,
-										Math.Min(ppp[3].Y, ppp[0].Y) +  Math.Abs(ppp[3].Y - ppp[0].Y) / 2),
+		   							new Point(Math.Min(corners[3].X, corners[0].X) +  Math.Abs(corners[3].X - corners[0].X) / 2,
+										Math.Min(corners[3].Y, corners[0].Y) +  Math.Abs(corners[3].Y - corners[0].Y) / 2),
 
-									new Point(Math.Min(ppp[0].X, ppp[2].X) +  Math.Abs(ppp[0].X - ppp[2].X) / 2,
-										Math.Min(ppp[3].Y, ppp[1].Y) +  Math.Abs(ppp[3].Y - ppp[1].Y) / 2)};
+									new Point(Math.Min(corners[0].X, corners[2].X) +  Math.Abs(corners[0].X - corners[2].X) / 2,
+										Math.Min(corners[3].Y, corners[1].Y) +  Math.Abs(corners[3].Y - corners[1].Y) / 2)};
 
-			var pp = new Point[] { p6[4],
-								   ppp[0], p6[0],
-								   ppp[1], p6[1],
-								   ppp[2], p6[2],
-								   ppp[3], p6[3]
+			var handlePoints = new Point[] { midpoints[4],
+								   corners[0], midpoints[0],
+								   corners[1], midpoints[1],
+								   corners[2], midpoints[2],
+								   corners[3], midpoints[3]
 			                     };
 
-			Dots.AddPoints(this, pp);
+			Dots.AddPoints(this, handlePoints);
 		}
 
 		/// <summary>
 		/// Установить исходный путь.
 		/// </summary>
-		/// <param name="r">Путь- источник.</param>
-		private void setPathSource(Path r)
+		/// <param name="path">Путь- источник.</param>
+		private void setPathSource(Path path)
 		{
 			// Only a Uid starting with "Rect" is treated as four corners and expanded into nine
 			// handles. Any other path gets one handle per segment point, in segment order.
-			var ppp = ShapesExtension.ShapesHelper.GetSegment(r).Points.ToArray();
-			var pp = ppp;
+			var corners = ShapesExtension.ShapesHelper.GetSegment(path).Points.ToArray();
+			var handlePoints = corners;
 
-			if ((r.Uid ?? string.Empty).StartsWith("Rect", StringComparison.Ordinal))
+			if ((path.Uid ?? string.Empty).StartsWith("Rect", StringComparison.Ordinal))
 			{
-				var p6 = new Point[]{new Point(Math.Min(ppp[0].X, ppp[1].X) +  Math.Abs(ppp[0].X - ppp[1].X) / 2,
-										Math.Min(ppp[0].Y, ppp[1].Y) +  Math.Abs(ppp[0].Y - ppp[1].Y) / 2),
+				var midpoints = new Point[]{new Point(Math.Min(corners[0].X, corners[1].X) +  Math.Abs(corners[0].X - corners[1].X) / 2,
+										Math.Min(corners[0].Y, corners[1].Y) +  Math.Abs(corners[0].Y - corners[1].Y) / 2),
 
-									new Point(Math.Min(ppp[1].X, ppp[2].X) +  Math.Abs(ppp[1].X - ppp[2].X) / 2,
-										Math.Min(ppp[1].Y, ppp[2].Y) +  Math.Abs(ppp[1].Y - ppp[2].Y) / 2),
+									new Point(Math.Min(corners[1].X, corners[2].X) +  Math.Abs(corners[1].X - corners[2].X) / 2,
+										Math.Min(corners[1].Y, corners[2].Y) +  Math.Abs(corners[1].Y - corners[2].Y) / 2),
 
-									new Point(Math.Min(ppp[2].X, ppp[3].X) +  Math.Abs(ppp[2].X - ppp[3].X) / 2,
-										Math.Min(ppp[2].Y, ppp[3].Y) +  Math.Abs(ppp[2].Y - ppp[3].Y) / 2),
+									new Point(Math.Min(corners[2].X, corners[3].X) +  Math.Abs(corners[2].X - corners[3].X) / 2,
+										Math.Min(corners[2].Y, corners[3].Y) +  Math.Abs(corners[2].Y - corners[3].Y) / 2),
 
-		   							new Point(Math.Min(ppp[3].X, ppp[0].X) +  Math.Abs(ppp[3].X - ppp[0].X) / 2,
-										Math.Min(ppp[3].Y, ppp[0].Y) +  Math.Abs(ppp[3].Y - ppp[0].Y) / 2),
+		   							new Point(Math.Min(corners[3].X, corners[0].X) +  Math.Abs(corners[3].X - corners[0].X) / 2,
+										Math.Min(corners[3].Y, corners[0].Y) +  Math.Abs(corners[3].Y - corners[0].Y) / 2),
 
-									new Point(Math.Min(ppp[0].X, ppp[2].X) +  Math.Abs(ppp[0].X - ppp[2].X) / 2,
-										Math.Min(ppp[3].Y, ppp[1].Y) +  Math.Abs(ppp[3].Y - ppp[1].Y) / 2)};
+									new Point(Math.Min(corners[0].X, corners[2].X) +  Math.Abs(corners[0].X - corners[2].X) / 2,
+										Math.Min(corners[3].Y, corners[1].Y) +  Math.Abs(corners[3].Y - corners[1].Y) / 2)};
 
-				pp = new Point[] { p6[4],
-								   ppp[0], p6[0],
-			                       ppp[1], p6[1],
-								   ppp[2], p6[2],
-								   ppp[3], p6[3]
+				handlePoints = new Point[] { midpoints[4],
+								   corners[0], midpoints[0],
+			                       corners[1], midpoints[1],
+								   corners[2], midpoints[2],
+								   corners[3], midpoints[3]
 				                 };
 			}
 
-			Dots.AddPoints(this, pp);
+			Dots.AddPoints(this, handlePoints);
 		}
 
 		/// <summary>

@@ -19,11 +19,11 @@ namespace VisualEditor.Tools
 			// New ids continue after the largest existing id, and on an empty collection they
 			// start at 0 via Empty's -1. After SetSource clears the collection, the first point
 			// gets id 0, which is RectPoints.Center.
-			var maxId = this.DefaultIfEmpty(DrawToolDot.Empty).Max(p => p.DotID) + 1;
+			var nextId = this.DefaultIfEmpty(DrawToolDot.Empty).Max(p => p.DotID) + 1;
 			foreach(var p in points)
 			{
-				this.Add(new DrawToolDot(parent, maxId, p.X, p.Y));
-				maxId++;
+				this.Add(new DrawToolDot(parent, nextId, p.X, p.Y));
+				nextId++;
 			}
 		}
 
